@@ -1,0 +1,9 @@
+namespace System.Threading
+{
+    internal enum ThreadState
+    {
+        Running,
+        Suspended,
+        Preparing
+    }
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class UITracer : MonoBehaviour
+{
+	public Transform target;
+
+	public Vector3 offset;
+
+	private void Update()
+	{
+		if ((bool)target)
+		{
+			base.transform.position = target.position + offset;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace GoogleMobileAds.Api {
+
+	public enum Gender {
+		Unknown,
+		Male,
+		Female
+	}
+}

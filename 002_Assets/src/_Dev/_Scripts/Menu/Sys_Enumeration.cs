@@ -1,0 +1,7 @@
+public enum ButtonType {
+
+	MainButton,
+	ByName,
+	MenuButton,
+	Shop
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class Tip_NeedGold : MonoBehaviour {
+
+	void Start () {
+	
+	}
+	
+	void Update () {
+	
+	}
+}
