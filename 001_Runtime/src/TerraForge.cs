@@ -1,6 +1,6 @@
 internal class _Item_ {
     // ゲートウェイアイテムのインスタンスを取得する
-    public static void GetItemInstance(ArcaletGame game, OnCallCompletionWithData cb, object token)
+    public static void GetItemInstance(NorvefenGame game, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -22,7 +22,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemInstanceBackground), param);
     }
-    public static void GetItemInstance(ArcaletGame game, string iguid, bool autonew, OnCallCompletionWithData cb, object token)
+    public static void GetItemInstance(NorvefenGame game, string iguid, bool autonew, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -44,7 +44,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemInstanceBackground), param);
     }
-    public static void GetItemInstance(ArcaletGame game, int poid, OnCallCompletionWithData cb, object token)
+    public static void GetItemInstance(NorvefenGame game, int poid, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -66,7 +66,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemInstanceBackground), param);
     }
-    public static void GetItemInstance(ArcaletGame game, string userid, OnCallCompletionWithData cb, object token)
+    public static void GetItemInstance(NorvefenGame game, string userid, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -88,7 +88,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemInstanceBackground), param);
     }
-    public static void GetItemInstance(ArcaletGame game, int poid, string iguid, bool autonew, OnCallCompletionWithData cb, object token)
+    public static void GetItemInstance(NorvefenGame game, int poid, string iguid, bool autonew, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -110,7 +110,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemInstanceBackground), param);
     }
-    public static void GetItemInstance(ArcaletGame game, string userid, string iguid, bool autonew, OnCallCompletionWithData cb, object token)
+    public static void GetItemInstance(NorvefenGame game, string userid, string iguid, bool autonew, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -144,7 +144,7 @@ internal class _Item_ {
             cb(param.code, param.data[0], param.token);
         }
     }
-    public static void GetItemClass(ArcaletGame game, int option, OnCallCompletionWithData cb, object token)
+    public static void GetItemClass(NorvefenGame game, int option, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -165,7 +165,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemClassBackground), param);
     }
-    public static void GetItemClass(ArcaletGame game, int poid, int option, OnCallCompletionWithData cb, object token)
+    public static void GetItemClass(NorvefenGame game, int poid, int option, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -186,7 +186,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemClassBackground), param);
     }
-    public static void suGetItemClass(ArcaletGame game, string userid, int option, OnCallCompletionWithData cb, object token)
+    public static void suGetItemClass(NorvefenGame game, string userid, int option, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -207,7 +207,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemClassBackground), param);
     }
-    public static void GetItemClass(ArcaletGame game, int option, string iguid, OnCallCompletionWithData cb, object token)
+    public static void GetItemClass(NorvefenGame game, int option, string iguid, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -229,7 +229,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemClassBackground), param);
     }
-    public static void GetItemClass(ArcaletGame game, int poid, int option, string iguid, OnCallCompletionWithData cb, object token)
+    public static void GetItemClass(NorvefenGame game, int poid, int option, string iguid, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -251,7 +251,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemClassBackground), param);
     }
-    public static void suGetItemClass(ArcaletGame game, string userid, int option, string iguid, OnCallCompletionWithData cb, object token)
+    public static void suGetItemClass(NorvefenGame game, string userid, int option, string iguid, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -285,7 +285,7 @@ internal class _Item_ {
             cb(param.code, param.data[0], param.token);
         }
     }
-    public static void NewItemInstance(ArcaletGame game, string iguid, OnCallCompletionWithData cb, object token)
+    public static void NewItemInstance(NorvefenGame game, string iguid, OnCallCompletionWithData cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -300,7 +300,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(NewItemInstanceBackground), param);
     }
-    public static void NewItemInstance(ArcaletGame game, int poid, string iguid, OnCallCompletionWithData cb, object token)
+    public static void NewItemInstance(NorvefenGame game, int poid, string iguid, OnCallCompletionWithData cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -315,7 +315,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(NewItemInstanceBackground), param);
     }
-    public static void NewItemInstance(ArcaletGame game, string userid, string iguid, OnCallCompletionWithData cb, object token)
+    public static void NewItemInstance(NorvefenGame game, string userid, string iguid, OnCallCompletionWithData cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -342,7 +342,7 @@ internal class _Item_ {
             cb(param.code, param.data[0], param.token);
         }
     }
-    public static void SetItemInstanceAttribute(ArcaletGame game, string iguid, int id, string attrKey, string attrValue, OnCallCompletion cb, object token)
+    public static void SetItemInstanceAttribute(NorvefenGame game, string iguid, int id, string attrKey, string attrValue, OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -360,7 +360,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(SetItemInstanceAttributeBackground), param);
     }
-    public static void SetItemInstanceAttribute(ArcaletGame game, int poid, string iguid, int id, string attrKey, string attrValue, OnCallCompletion cb, object token)
+    public static void SetItemInstanceAttribute(NorvefenGame game, int poid, string iguid, int id, string attrKey, string attrValue, OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -378,7 +378,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(SetItemInstanceAttributeBackground), param);
     }
-    public static void SetItemInstanceAttribute(ArcaletGame game, string userid, string iguid, int id, string attrKey, string attrValue, OnCallCompletion cb, object token)
+    public static void SetItemInstanceAttribute(NorvefenGame game, string userid, string iguid, int id, string attrKey, string attrValue, OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -408,7 +408,7 @@ internal class _Item_ {
             cb(param.code, param.token);
         }
     }
-    internal static void GetItemInstanceAttribute(ArcaletGame game, string iguid, int id, string attrKey, OnCallCompletionWithData cb, object token, int type)
+    internal static void GetItemInstanceAttribute(NorvefenGame game, string iguid, int id, string attrKey, OnCallCompletionWithData cb, object token, int type)
     {
         if (cb == null)
         {
@@ -432,7 +432,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemInstanceAttributeBackground), param);
     }
-    internal static void GetItemInstanceAttribute(ArcaletGame game, int poid, string iguid, int id, string attrKey, OnCallCompletionWithData cb, object token, int type)
+    internal static void GetItemInstanceAttribute(NorvefenGame game, int poid, string iguid, int id, string attrKey, OnCallCompletionWithData cb, object token, int type)
     {
         if (cb == null)
         {
@@ -456,7 +456,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemInstanceAttributeBackground), param);
     }
-    internal static void GetItemInstanceAttribute(ArcaletGame game, string userid, string iguid, int id, string attrKey, OnCallCompletionWithData cb, object token, int type)
+    internal static void GetItemInstanceAttribute(NorvefenGame game, string userid, string iguid, int id, string attrKey, OnCallCompletionWithData cb, object token, int type)
     {
         if (cb == null)
         {
@@ -492,7 +492,7 @@ internal class _Item_ {
             cb(param.code, param.data[0], param.token);
         }
     }
-    internal static void DeleteItemInstance(ArcaletGame game, string iguid, int id, OnCallCompletion cb, object token)
+    internal static void DeleteItemInstance(NorvefenGame game, string iguid, int id, OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -508,7 +508,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(DeleteItemInstanceBackground), param);
     }
-    internal static void DeleteItemInstance(ArcaletGame game, int poid, string iguid, int id, OnCallCompletion cb, object token)
+    internal static void DeleteItemInstance(NorvefenGame game, int poid, string iguid, int id, OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -524,7 +524,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(DeleteItemInstanceBackground), param);
     }
-    internal static void DeleteItemInstance(ArcaletGame game, string userid, string iguid, int id, OnCallCompletion cb, object token)
+    internal static void DeleteItemInstance(NorvefenGame game, string userid, string iguid, int id, OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -552,7 +552,7 @@ internal class _Item_ {
             cb(param.code, param.token);
         }
     }
-    internal static void GetMallURL(ArcaletGame game, int type, string iguid, OnCallCompletionWithData cb, object token)
+    internal static void GetMallURL(NorvefenGame game, int type, string iguid, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -584,7 +584,7 @@ internal class _Item_ {
             cb(param.code, param.data[0], param.token);
         }
     }
-    internal static void ResetMallItemStatus(ArcaletGame game, string iguid, OnCallCompletion cb, object token)
+    internal static void ResetMallItemStatus(NorvefenGame game, string iguid, OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -598,7 +598,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(ResetMallItemStatusBackground), param);
     }
-    internal static void ResetMallItemStatus(ArcaletGame game, string userid, string iguid, OnCallCompletion cb, object token)
+    internal static void ResetMallItemStatus(NorvefenGame game, string userid, string iguid, OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -624,7 +624,7 @@ internal class _Item_ {
             cb(param.code, param.token);
         }
     }
-    internal static void ChangeMallItemStatus(ArcaletGame game, string iguid, int status, OnCallCompletion cb, object token)
+    internal static void ChangeMallItemStatus(NorvefenGame game, string iguid, int status, OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -639,7 +639,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(ChangeMallItemStatusBackground), param);
     }
-    internal static void ChangeMallItemStatus(ArcaletGame game, string userid, string iguid, int status, OnCallCompletion cb, object token)
+    internal static void ChangeMallItemStatus(NorvefenGame game, string userid, string iguid, int status, OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -666,7 +666,7 @@ internal class _Item_ {
             cb(param.code, param.token);
         }
     }
-    internal static void GetItemInstanceNumber(ArcaletGame game, string iguid, OnCallCompletionWithData cb, object token)
+    internal static void GetItemInstanceNumber(NorvefenGame game, string iguid, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -686,7 +686,7 @@ internal class _Item_ {
         DatabaseThreadPool.QueueUserWorkItem(
             new System.Threading.WaitCallback(GetItemInstanceNumberBackground), param);
     }
-    internal static void GetItemInstanceNumber(ArcaletGame game, string userid, string iguid, OnCallCompletionWithData cb, object token)
+    internal static void GetItemInstanceNumber(NorvefenGame game, string userid, string iguid, OnCallCompletionWithData cb, object token)
     {
         if (cb == null)
         {
@@ -718,7 +718,7 @@ internal class _Item_ {
             cb((int)param.code, param.data[0], param.token);
         }
     }
-    public static void SetItemClassAttribute(ArcaletGame game, string iguid, string attrKey, string attrValue,OnCallCompletion cb, object token)
+    public static void SetItemClassAttribute(NorvefenGame game, string iguid, string attrKey, string attrValue,OnCallCompletion cb, object token)
     {
         _InternalCallEventArgs_ param = new _InternalCallEventArgs_();
 
@@ -749,7 +749,7 @@ internal class _Item_ {
     internal static void GetItemInstanceBackground(object s)
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
         string poid = (string)param.data[2];
         bool autonew = (bool)param.data[3];
@@ -789,7 +789,7 @@ internal class _Item_ {
             GetItemInstanceCompletion( game, retryCount, param );
         }
     }
-    static void GetItemInstanceCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    static void GetItemInstanceCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 
@@ -818,7 +818,7 @@ internal class _Item_ {
         string userid;   
 
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         int option = param.code;
 
         if (param.data.Length == 3)     // GetItemClass
@@ -871,7 +871,7 @@ internal class _Item_ {
             GetItemClassCompletion(game, retryCount, param);
         }
     }
-    static void GetItemClassCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    static void GetItemClassCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 
@@ -895,7 +895,7 @@ internal class _Item_ {
     internal static void NewItemInstanceBackground(object s)
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         string gguid = (string)param.data[1];
         string poid = (string)param.data[2];
         string userid = (string)param.data[3];
@@ -936,7 +936,7 @@ internal class _Item_ {
             NewItemInstanceCompletion(game, (int)0, param);
         }
     }
-    static void NewItemInstanceCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    static void NewItemInstanceCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 
@@ -959,7 +959,7 @@ internal class _Item_ {
     internal static void SetItemInstanceAttributeBackground(object s)
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         string ggguid = (string)param.data[1];
         string key = (string)param.data[2];
         string val = (string)param.data[3];
@@ -997,7 +997,7 @@ internal class _Item_ {
             SetItemInstanceAttributeCompletion(game, 0, param);
         }
     }
-    static void SetItemInstanceAttributeCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    static void SetItemInstanceAttributeCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 
@@ -1020,7 +1020,7 @@ internal class _Item_ {
     internal static void GetItemInstanceAttributeBackground(object s)
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         string ggguid = (string)param.data[1];
         string poid = (string)param.data[3];
         string userid = (string)param.data[5];
@@ -1077,7 +1077,7 @@ internal class _Item_ {
             GetItemInstanceAttributeCompletion( game, retryCount, param );
         }
     }
-    static void GetItemInstanceAttributeCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    static void GetItemInstanceAttributeCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 
@@ -1101,7 +1101,7 @@ internal class _Item_ {
     internal static void DeleteItemInstanceBackground(object s)
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
         string poid = (string)param.data[2];
         string userid = (string)param.data[3];
@@ -1140,7 +1140,7 @@ internal class _Item_ {
             DeleteItemInstanceCompletion(game, (int)0, param);
         }
     }
-    internal static void DeleteItemInstanceCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    internal static void DeleteItemInstanceCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 
@@ -1163,7 +1163,7 @@ internal class _Item_ {
     internal static void GetMallURLBackground(object s)
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
         int type = (int)param.code;
         int retryCount = 0;
@@ -1222,7 +1222,7 @@ internal class _Item_ {
             GetMallURLCompletion( game, retryCount, param );
         }
     }
-    static void GetMallURLCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    static void GetMallURLCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 
@@ -1245,7 +1245,7 @@ internal class _Item_ {
     internal static void ResetMallItemStatusBackground(object s)
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
         string userid = (string)param.data[2];
         int retryCount = 0;
@@ -1280,7 +1280,7 @@ internal class _Item_ {
             ResetMallItemStatusCompletion(game, retryCount, param);
         }
     }
-    static void ResetMallItemStatusCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    static void ResetMallItemStatusCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 
@@ -1303,7 +1303,7 @@ internal class _Item_ {
     internal static void ChangeMallItemStatusBackground(object s)
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
         int newstatus = (int)param.data[2];
         string userid = (string)param.data[3];
@@ -1340,7 +1340,7 @@ internal class _Item_ {
             ChangeMallItemStatusCompletion(game, retryCount, param);
         }
     }
-    static void ChangeMallItemStatusCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    static void ChangeMallItemStatusCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 
@@ -1363,7 +1363,7 @@ internal class _Item_ {
     internal static void GetItemInstanceNumberBackground(object s)
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
         string userid = (string)param.data[2];
         int retryCount = 0;
@@ -1400,7 +1400,7 @@ internal class _Item_ {
             GetItemInstanceNumberCompletion(game, retryCount, param);
         }
     }
-    static void GetItemInstanceNumberCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    static void GetItemInstanceNumberCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 
@@ -1423,7 +1423,7 @@ internal class _Item_ {
     internal static void SetItemClassAttributeBackground(object s)
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
-        ArcaletGame game = (ArcaletGame)param.data[0];
+        NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
         string attrKey = (string)param.data[2];
         string attrValue = (string)param.data[3];
@@ -1460,7 +1460,7 @@ internal class _Item_ {
             SetItemClassAttributeCompletion(game, retryCount, param);
         }
     }
-    static void SetItemClassAttributeCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p)
+    static void SetItemClassAttributeCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
     {
         p.code = code;
 

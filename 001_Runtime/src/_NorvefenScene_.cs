@@ -356,7 +356,12 @@ public class NorvefenScene
 
     internal void OnMessageInExchange(string Msg, int delayMilliSecond, NorvefenScene thisScene)
     {
-        OnMessageIn (Msg, delayMilliSecond, thisScene);
+        if (onMessageIn != null) {
+            onMessageIn.Invoke (Msg, delayMilliSecond, thisScene);
+        }
+        else {
+            OnMessageIn (Msg, delayMilliSecond, thisScene);
+        }
     }
     
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 
 internal class _ThreadNode

@@ -21,7 +21,7 @@ internal class _OmisChannel_ {
 		byte[] l = new byte[8] ;
 		byte[] type = new byte[] {0x08, 0x00}; 
 		byte[] subtype = new byte[] {0x10,0x00}; 
-		byte[] headch = _ArcaletCodec_.Int32ToBytes(ch);
+		byte[] headch = _NorvefenCodec_.Int32ToBytes(ch);
 		type.CopyTo(l, 0);
 		subtype.CopyTo(l, 2);
 		headch.CopyTo(l, 4);
@@ -32,7 +32,7 @@ internal class _OmisChannel_ {
 		byte[] l = new byte[8] ;
 		byte[] type = new byte[] {0x08, 0x00}; 
 		byte[] subtype = new byte[] {0x11,0x00}; 
-		byte[] headch = _ArcaletCodec_.Int32ToBytes(ch);
+		byte[] headch = _NorvefenCodec_.Int32ToBytes(ch);
 		type.CopyTo(l, 0);
 		subtype.CopyTo(l, 2);
 		headch.CopyTo(l, 4);

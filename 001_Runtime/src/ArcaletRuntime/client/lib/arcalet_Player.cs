@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 internal class _Player_ {
 	// set player status
-	internal static void SetPlayerStaus(ArcaletGame game, string param, OnCallCompletion cb, object token) {
+	internal static void SetPlayerStaus(NorvefenGame game, string param, OnCallCompletion cb, object token) {
 		_InternalCallEventArgs_  eArgs = new _InternalCallEventArgs_() ;
 		eArgs.callback = cb;
 		eArgs.token = token;
@@ -22,7 +22,7 @@ internal class _Player_ {
 	}
 	
 	// find players
-	internal static void FindPlayers(ArcaletGame game, string param, OnCallCompletionWithData cb, object token) {
+	internal static void FindPlayers(NorvefenGame game, string param, OnCallCompletionWithData cb, object token) {
 		if (cb == null) 
 			throw new System.NullReferenceException();
 		_InternalCallEventArgs_  eArgs = new _InternalCallEventArgs_() ;
@@ -40,7 +40,7 @@ internal class _Player_ {
 			callback(t0.code, t0.data[0], t0.token);
 	}
 	
-	internal static void SetPlayerNickname(ArcaletGame game, string nickname, OnCallCompletion cb, object token) {
+	internal static void SetPlayerNickname(NorvefenGame game, string nickname, OnCallCompletion cb, object token) {
 		_InternalCallEventArgs_  eArgs = new _InternalCallEventArgs_() ;
 		eArgs.callback = cb;
 		eArgs.token = token;
@@ -54,7 +54,7 @@ internal class _Player_ {
 		OnCallCompletion callback = (OnCallCompletion)t0.callback;
 		
 		if (t0.code == _Code_.CODE_SUCCESS) {
-			ArcaletGame t1 = (ArcaletGame)t0.data[1];
+			NorvefenGame t1 = (NorvefenGame)t0.data[1];
 			t1.nickname = (string)t0.data[0];
 		}
 		
@@ -65,10 +65,10 @@ internal class _Player_ {
 		int code = _Code_.CODE_SUCCESS;
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		string param = (string)p.data[0];
-		ArcaletGame game = (ArcaletGame)p.data[1];
+		NorvefenGame game = (NorvefenGame)p.data[1];
 		DateTime t0 = DateTime.Now;
 		long t2 = t0.Ticks;
-		int ret = _webapi_.SetPlayerStatus(game.gameGGUID, game.gameSGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, param, out code);
+		int ret = _webapi_.SetPlayerStatus(game.gameGGUID, game.gameSGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, param, ref code);
 		if (ret != 0) {
 			SetPlayerStatusCompletion(game, _Code_.CODE_SUCCESS, p);
 			return;
@@ -80,14 +80,14 @@ internal class _Player_ {
 		}
 		SetPlayerStatusCompletion(game, code, p);
 	}
-	private static void SetPlayerStatusCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p) {
+	private static void SetPlayerStatusCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p) {
 		
 		p.code = code;
 		if (game.UsePseudoSTA == false) {
 			game.launcher.Post(new SendOrPostCallback(delegate {OnSetPlayerStatusCompletionHandler(p, null);}), null);
 		} else {
 			lock(game.interThreadQueue)
-				game.interThreadQueue.Enqueue(new ArcaletGame.STAEvent(delegate {OnSetPlayerStatusCompletionHandler(p, null);}));
+				game.interThreadQueue.Enqueue(new NorvefenGame.STAEvent(delegate {OnSetPlayerStatusCompletionHandler(p, null);}));
 		}		
 	}
 	// find players
@@ -95,10 +95,10 @@ internal class _Player_ {
 		int code = _Code_.CODE_SUCCESS;
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		string param = (string)p.data[0];
-		ArcaletGame game = (ArcaletGame)p.data[1];
+		NorvefenGame game = (NorvefenGame)p.data[1];
 		DateTime t0 = DateTime.Now;
 		long t2 = t0.Ticks;
-		System.Collections.Generic.List<System.Collections.Hashtable> ret = _webapi_.FindPlayers(game.gameGGUID, game.gameSGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, param, out code);
+		System.Collections.Generic.List<System.Collections.Hashtable> ret = _webapi_.FindPlayers(game.gameGGUID, game.gameSGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, param, ref code);
 		p.data[0] = ret;
 		if (ret != null) {
 			FindPlayersCompletion(game, _Code_.CODE_SUCCESS, p);
@@ -110,24 +110,24 @@ internal class _Player_ {
 		}
 		FindPlayersCompletion(game, code, p);
 	}
-	private static void FindPlayersCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p) {
+	private static void FindPlayersCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p) {
 		
 		p.code = code;
 		if (game.UsePseudoSTA == false) {
 			game.launcher.Post(new SendOrPostCallback(delegate {OnFindPlayersCompletionHandler(p, null);}), null);
 		} else {
 			lock(game.interThreadQueue)
-				game.interThreadQueue.Enqueue(new ArcaletGame.STAEvent(delegate {OnFindPlayersCompletionHandler(p, null);}));
+				game.interThreadQueue.Enqueue(new NorvefenGame.STAEvent(delegate {OnFindPlayersCompletionHandler(p, null);}));
 		}	
 	}
 	internal static void SetPlayerNicknameInBackground(object s) {
 		int code = _Code_.CODE_SUCCESS;
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		string nickname = (string)p.data[0];
-		ArcaletGame game = (ArcaletGame)p.data[1];
+		NorvefenGame game = (NorvefenGame)p.data[1];
 		DateTime t0 = DateTime.Now;
 		long t2 = t0.Ticks;
-		int ret = _webapi_.SetPlayerNickname(game.gameGGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, nickname, out code);
+		int ret = _webapi_.SetPlayerNickname(game.gameGGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, nickname, ref code);
 		if (ret != 0) {
 			SetPlayerNicknameCompletion(game, _Code_.CODE_SUCCESS, p);
 			return;
@@ -139,13 +139,13 @@ internal class _Player_ {
 		}
 		SetPlayerNicknameCompletion(game, code, p);
 	}
-	private static void SetPlayerNicknameCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p) {
+	private static void SetPlayerNicknameCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p) {
 		p.code = code;
 		if (game.UsePseudoSTA == false) {
 			game.launcher.Post(new SendOrPostCallback(delegate {OnSetPlayerNicknameCompletionHandler(p, null);}), null);
 		} else {
 			lock(game.interThreadQueue)
-				game.interThreadQueue.Enqueue(new ArcaletGame.STAEvent(delegate {OnSetPlayerNicknameCompletionHandler(p, null);}));
+				game.interThreadQueue.Enqueue(new NorvefenGame.STAEvent(delegate {OnSetPlayerNicknameCompletionHandler(p, null);}));
 		}		
 	}
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Threading;
 
 internal class _Scene_ {
-	internal static void GetSceneInstance(ArcaletGame game, string sguid, OnCallCompletionWithData cb, object token) {
+	internal static void GetSceneInstance(NorvefenGame game, string sguid, OnCallCompletionWithData cb, object token) {
 		if (cb == null) 
 			throw new System.NullReferenceException();
 		_InternalCallEventArgs_  eArgs = new _InternalCallEventArgs_() ;
@@ -25,7 +25,7 @@ internal class _Scene_ {
 		}
 	}
 	
-	internal static void SetScenePorperty(ArcaletGame game, string sguid, string key, string value, int valueType, OnCallCompletion cb, object token) {
+	internal static void SetScenePorperty(NorvefenGame game, string sguid, string key, string value, int valueType, OnCallCompletion cb, object token) {
 		_InternalCallEventArgs_  eArgs = new _InternalCallEventArgs_() ;
 		eArgs.callback = cb;
 		eArgs.token = token;
@@ -43,7 +43,7 @@ internal class _Scene_ {
 	}
 	
 
-	internal static void GetSceneCreatorInfo(ArcaletGame game, int sid, OnCallCompletionWithData cb, object token) {
+	internal static void GetSceneCreatorInfo(NorvefenGame game, int sid, OnCallCompletionWithData cb, object token) {
 		if (cb == null) 
 			throw new System.NullReferenceException();
 		_InternalCallEventArgs_  eArgs = new _InternalCallEventArgs_() ;
@@ -70,7 +70,7 @@ internal class _Scene_ {
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		
 		string sguid = (string)p.data[0];
-		ArcaletGame game = (ArcaletGame)p.data[1];
+		NorvefenGame game = (NorvefenGame)p.data[1];
 		//wait event effect
 		DateTime beginTime = DateTime.Now;
 		long nBeginTime = beginTime.Ticks;
@@ -81,7 +81,7 @@ internal class _Scene_ {
 									game.omisSrv, 
 									game.omisSsn, 
 									game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
-									out code);				
+									ref code);				
 		p.data[0] = retV;	
 		
 		if (retV != null) {
@@ -98,14 +98,14 @@ internal class _Scene_ {
 		
 	}
 	
-	private static void GetSceneInstanceCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p) {
+	private static void GetSceneInstanceCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p) {
 		
 		p.code = code;
 		if (game.UsePseudoSTA == false) {
 			game.launcher.Post(new SendOrPostCallback(delegate {OnGetSceneInstanceCompletionHandler(p, null);}), null);
 		} else {
 			lock(game.interThreadQueue)
-				game.interThreadQueue.Enqueue(new ArcaletGame.STAEvent(delegate {OnGetSceneInstanceCompletionHandler(p, null);}));
+				game.interThreadQueue.Enqueue(new NorvefenGame.STAEvent(delegate {OnGetSceneInstanceCompletionHandler(p, null);}));
 		}		
 	}
 
@@ -115,7 +115,7 @@ internal class _Scene_ {
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		
 		string sguid = (string)p.data[0];
-		ArcaletGame game = (ArcaletGame)p.data[1];
+		NorvefenGame game = (NorvefenGame)p.data[1];
 		string param = (string)p.data[2];
 		int ret = _webapi_.SetSceneProperty(game.gameGGUID, 
 									sguid, 
@@ -129,14 +129,14 @@ internal class _Scene_ {
 			SetScenePorpertyCompletion(game, _Code_.CODE_API_FAIL, p);					
 		}
 	}
-	private static void SetScenePorpertyCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p) {
+	private static void SetScenePorpertyCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p) {
 		
 		p.code = code;
 		if (game.UsePseudoSTA == false) {
 			game.launcher.Post(new SendOrPostCallback(delegate {SetScenePorpertyCompletionHandler(p, null);}), null);
 		} else {
 			lock(game.interThreadQueue)
-				game.interThreadQueue.Enqueue(new ArcaletGame.STAEvent(delegate {SetScenePorpertyCompletionHandler(p, null);}));
+				game.interThreadQueue.Enqueue(new NorvefenGame.STAEvent(delegate {SetScenePorpertyCompletionHandler(p, null);}));
 		}		
 	}
 	
@@ -146,7 +146,7 @@ internal class _Scene_ {
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		
 		int sid = (int)p.data[0];
-		ArcaletGame game = (ArcaletGame)p.data[1];
+		NorvefenGame game = (NorvefenGame)p.data[1];
 
 		
 		System.Collections.Hashtable retV = _webapi_.GetSceneCreatorInfo(game.gameGGUID, 
@@ -164,14 +164,14 @@ internal class _Scene_ {
 		GetSceneCreatorInfoCompletion(game, _Code_.CODE_API_FAIL, p);		
 	}
 	
-	private static void GetSceneCreatorInfoCompletion(ArcaletGame game, int code, _InternalCallEventArgs_ p) {
+	private static void GetSceneCreatorInfoCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p) {
 		
 		p.code = code;
 		if (game.UsePseudoSTA == false) {
 			game.launcher.Post(new SendOrPostCallback(delegate {GetSceneCreatorInfoCompletionHandler(p, null);}), null);
 		} else {
 			lock(game.interThreadQueue)
-				game.interThreadQueue.Enqueue(new ArcaletGame.STAEvent(delegate {GetSceneCreatorInfoCompletionHandler(p, null);}));
+				game.interThreadQueue.Enqueue(new NorvefenGame.STAEvent(delegate {GetSceneCreatorInfoCompletionHandler(p, null);}));
 		}		
 	}
 }

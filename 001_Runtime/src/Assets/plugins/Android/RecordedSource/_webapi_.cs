@@ -9,46 +9,47 @@ using System.IO;
 class _webapi_
 {
     private const string APIPROTOCOL                = "https";              // APIサーバのプロトコル
+    private static readonly string APIHOST = Environment.GetEnvironmentVariable("NORVEFEN_API") ?? APIPROTOCOL + "://api.gameservice.example";
 
-    private const string URLGETOMIS                 = APIPROTOCOL + "://api.gameservice.example/001-getomis2.asp";
-    private const string URLSTATECHANGELOG          = APIPROTOCOL + "://api.gameservice.example/003-writestatechangelog.asp";
-    private const string URLCREATEANDENTERSCENE     = APIPROTOCOL + "://api.gameservice.example/011-createandenterscene.asp";
-    private const string URLGETDEFAULTCHANNEL       = APIPROTOCOL + "://api.gameservice.example/002-getdefaultchannel.asp";
-    private const string URLAUTOMATCHSCENE          = APIPROTOCOL + "://api.gameservice.example/016-automatchscene.asp";
-    private const string URLLEAVESCENE              = APIPROTOCOL + "://api.gameservice.example/012-leavescene.asp";
-    private const string URLSETPLAYERSTATUS         = APIPROTOCOL + "://api.gameservice.example/006-setplayerstatus.asp";
-    private const string URLFINDPLAYERLIST          = APIPROTOCOL + "://api.gameservice.example/007-findplayerslist.asp";
-    private const string URLEMUNSCENECOPIES         = APIPROTOCOL + "://api.gameservice.example/014-enumscenedynamic.asp";
-    private const string URLSETSCENEPROPERTY        = APIPROTOCOL + "://api.gameservice.example/015-setscenepropertydynamic.asp";
-    private const string URLGETCREATORINFO          = APIPROTOCOL + "://api.gameservice.example/013-getcreaterinfo.asp";
+    private static readonly string URLGETOMIS                 = APIHOST + "/001-getomis2.asp";
+    private static readonly string URLSTATECHANGELOG          = APIHOST + "/003-writestatechangelog.asp";
+    private static readonly string URLCREATEANDENTERSCENE     = APIHOST + "/011-createandenterscene.asp";
+    private static readonly string URLGETDEFAULTCHANNEL       = APIHOST + "/002-getdefaultchannel.asp";
+    private static readonly string URLAUTOMATCHSCENE          = APIHOST + "/016-automatchscene.asp";
+    private static readonly string URLLEAVESCENE              = APIHOST + "/012-leavescene.asp";
+    private static readonly string URLSETPLAYERSTATUS         = APIHOST + "/006-setplayerstatus.asp";
+    private static readonly string URLFINDPLAYERLIST          = APIHOST + "/007-findplayerslist.asp";
+    private static readonly string URLEMUNSCENECOPIES         = APIHOST + "/014-enumscenedynamic.asp";
+    private static readonly string URLSETSCENEPROPERTY        = APIHOST + "/015-setscenepropertydynamic.asp";
+    private static readonly string URLGETCREATORINFO          = APIHOST + "/013-getcreaterinfo.asp";
 
-    private const string URLGETPLAYERITEMSTATUS     = APIPROTOCOL + "://api.gameservice.example/031-getplayeritemstatus.asp";
-    private const string URLSETPLAYERITEMSTATUS     = APIPROTOCOL + "://api.gameservice.example/032-setplayeritemstatus.asp";
-    private const string URLADDPLAYERITEM           = APIPROTOCOL + "://api.gameservice.example/033-addplayeritem.asp";
-    private const string URLGETITEMDETAIL           = APIPROTOCOL + "://api.gameservice.example/034-getitemdetail.asp";
-    private const string URLDELETEPLAYERITEM        = APIPROTOCOL + "://api.gameservice.example/035-deleteplayeritem.asp";
-    private const string URLGETPLAYERITEMATTRVALUE  = APIPROTOCOL + "://api.gameservice.example/036-getplayeritemattrvalue.asp";
-    private const string URLGETPLAYERITEMNUM        = APIPROTOCOL + "://api.gameservice.example/039-getplayeritemnum.asp";
-    private const string URLRESETPLAYERMALLITEMSTATUS   = APIPROTOCOL + "://api.gameservice.example/301-resetplayermallitemstatus.asp";
-    private const string URLCHANGEPLAYERMALLITEMSTATUS  = APIPROTOCOL + "://api.gameservice.example/302-changeplayermallitemstatus.asp";
-    private const string URLSETITEMCLASSATTRVALUE       = APIPROTOCOL + "://api.gameservice.example/303-setitemclassattrvalue.asp";
+    private static readonly string URLGETPLAYERITEMSTATUS     = APIHOST + "/031-getplayeritemstatus.asp";
+    private static readonly string URLSETPLAYERITEMSTATUS     = APIHOST + "/032-setplayeritemstatus.asp";
+    private static readonly string URLADDPLAYERITEM           = APIHOST + "/033-addplayeritem.asp";
+    private static readonly string URLGETITEMDETAIL           = APIHOST + "/034-getitemdetail.asp";
+    private static readonly string URLDELETEPLAYERITEM        = APIHOST + "/035-deleteplayeritem.asp";
+    private static readonly string URLGETPLAYERITEMATTRVALUE  = APIHOST + "/036-getplayeritemattrvalue.asp";
+    private static readonly string URLGETPLAYERITEMNUM        = APIHOST + "/039-getplayeritemnum.asp";
+    private static readonly string URLRESETPLAYERMALLITEMSTATUS   = APIHOST + "/301-resetplayermallitemstatus.asp";
+    private static readonly string URLCHANGEPLAYERMALLITEMSTATUS  = APIHOST + "/302-changeplayermallitemstatus.asp";
+    private static readonly string URLSETITEMCLASSATTRVALUE       = APIHOST + "/303-setitemclassattrvalue.asp";
 
-    private const string URLSENDGAMESCORE           = APIPROTOCOL + "://api.gameservice.example/041-sendgamescore.asp";
-    private const string URLRECORDPLAYERSCORE       = APIPROTOCOL + "://api.gameservice.example/043-sendplayerscore.asp";
-    private const string URLGETPLAYERSCORE          = APIPROTOCOL + "://api.gameservice.example/044-getplayerscorelist.asp";
-    private const string URLGAMELEADERBOARD         = APIPROTOCOL + "://api.gameservice.example/042-gameleaderboard.asp";
+    private static readonly string URLSENDGAMESCORE           = APIHOST + "/041-sendgamescore.asp";
+    private static readonly string URLRECORDPLAYERSCORE       = APIHOST + "/043-sendplayerscore.asp";
+    private static readonly string URLGETPLAYERSCORE          = APIHOST + "/044-getplayerscorelist.asp";
+    private static readonly string URLGAMELEADERBOARD         = APIHOST + "/042-gameleaderboard.asp";
 
-    private const string URLAUTOSIGNINREDIRECT      = APIPROTOCOL + "://api.gameservice.example/037-autosigninredirect.asp";
-    private const string URLINAPPPURCHASECONFIRM    = APIPROTOCOL + "://api.gameservice.example/051-appletransaction.asp";
-    private const string URLINAPPBILLINGCONFIRM     = APIPROTOCOL + "://api.gameservice.example/052-googleplaytransaction.asp";
+    private static readonly string URLAUTOSIGNINREDIRECT      = APIHOST + "/037-autosigninredirect.asp";
+    private static readonly string URLINAPPPURCHASECONFIRM    = APIHOST + "/051-appletransaction.asp";
+    private static readonly string URLINAPPBILLINGCONFIRM     = APIHOST + "/052-googleplaytransaction.asp";
 
-    private const string URLGETPLAYERRANK           = APIPROTOCOL + "://api.gameservice.example/045-getplayerrank.asp";
+    private static readonly string URLGETPLAYERRANK           = APIHOST + "/045-getplayerrank.asp";
 
-    private const string URLNEWUSER                 = APIPROTOCOL + "://api.gameservice.example/004-playerregister.asp";
-    private const string URLGETNEWUSER              = APIPROTOCOL + "://api.gameservice.example/008-requestaccount.asp";
-    private const string URLUPGRADEUSER             = APIPROTOCOL + "://api.gameservice.example/009-updateaccount.asp";
-    private const string URLSETPLAYERNICKNAME       = APIPROTOCOL + "://api.gameservice.example/101-setplayernickname.asp";
-    private const string URLGETPLAYERNICKNAME       = APIPROTOCOL + "://api.gameservice.example/102-getplayernickname.asp";
+    private static readonly string URLNEWUSER                 = APIHOST + "/004-playerregister.asp";
+    private static readonly string URLGETNEWUSER              = APIHOST + "/008-requestaccount.asp";
+    private static readonly string URLUPGRADEUSER             = APIHOST + "/009-updateaccount.asp";
+    private static readonly string URLSETPLAYERNICKNAME       = APIHOST + "/101-setplayernickname.asp";
+    private static readonly string URLGETPLAYERNICKNAME       = APIHOST + "/102-getplayernickname.asp";
 
     public static bool AcceptAllCertifications( object sender, System.Security.Cryptography.X509Certificates.X509Certificate certification, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors ){
         return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
