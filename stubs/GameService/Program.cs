@@ -26,7 +26,7 @@ namespace GameService
             {
                 service.Start(port, 0);
                 Console.WriteLine("Game service stand-in running. Use NORVEFEN_API=" + service.ApiUrl);
-                Console.WriteLine("Commands: quit");
+                Console.WriteLine("Commands: relogin, dpquit (the DP to every game on the main channel), quit");
                 string line;
                 while ((line = Console.ReadLine()) != null)
                 {

@@ -75,7 +75,7 @@ namespace UnityEngine
             get
             {
                 Camera any = null;
-                foreach (Object o in EngineLoop.FindLive(typeof(Camera), false))
+                foreach (Object o in EngineLoop.FindLive(typeof(Camera)))
                 {
                     Camera c = (Camera)o;
                     if (!c.enabled)

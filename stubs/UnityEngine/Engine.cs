@@ -374,10 +374,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void EndFrame()
-        {
-        }
-
         internal static void Reset()
         {
             held.Clear();

@@ -71,21 +71,25 @@ namespace UnityEngine
                 Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
                 return;
             }
-            foreach (GameObject go in live.ToArray())
+            Build(() =>
             {
-                if (!go.destroyed && ReferenceEquals(go.transform.parent, null) && !go.keptOnLoad)
+                foreach (GameObject go in Snapshot())
                 {
-                    DestroyNow(go);
+                    if (!go.destroyed && ReferenceEquals(go.transform.parent, null) && !go.keptOnLoad)
+                    {
+                        DestroyNow(go);
+                    }
                 }
-            }
-            Application.loadedLevelName = name;
-            Application.loadedLevel = sceneOrder.IndexOf(name);
-            Build(build);
+                Application.loadedLevelName = name;
+                Application.loadedLevel = sceneOrder.IndexOf(name);
+                build();
+            });
         }
 
         /// <summary>Runs build; components made in it are awoken together once it returns.</summary>
         public static void Build(Action build)
         {
+            SynchronizationContext outer = EnterContext();
             buildDepth++;
             try
             {
@@ -99,9 +103,16 @@ namespace UnityEngine
             {
                 buildDepth--;
             }
-            if (buildDepth == 0)
+            try
             {
-                AwakePending();
+                if (buildDepth == 0)
+                {
+                    AwakePending();
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(outer);
             }
         }
 
@@ -109,7 +120,19 @@ namespace UnityEngine
 
         public static void Frame()
         {
-            EnsureContext();
+            SynchronizationContext outer = EnterContext();
+            try
+            {
+                RunFrame();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(outer);
+            }
+        }
+
+        private static void RunFrame()
+        {
             Time.BeginFrame(1f / FramesPerSecond);
             Input.BeginFrame();
             context.Drain();
@@ -147,7 +170,6 @@ namespace UnityEngine
                 }
             }
             ProcessDestroys();
-            Input.EndFrame();
             if (pendingLevel != null)
             {
                 string level = pendingLevel;
@@ -159,7 +181,7 @@ namespace UnityEngine
         /// <summary>Runs frames for the given seconds of game time, paced at 30 frames a second of real time.</summary>
         public static void Run(float seconds)
         {
-            int frames = Math.Max(1, (int)Math.Round(seconds * FramesPerSecond));
+            int frames = Math.Max(seconds > 0f ? 1 : 0, (int)Math.Round(seconds * FramesPerSecond));
             Stopwatch watch = Stopwatch.StartNew();
             for (int i = 1; i <= frames && !QuitRequested; i++)
             {
@@ -200,14 +222,17 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears all engine state (tables, settings, time, input, prefs cache).</summary>
         public static void Reset()
         {
-            foreach (GameObject go in live.ToArray())
+            foreach (GameObject go in Snapshot())
             {
                 if (!go.destroyed && ReferenceEquals(go.transform.parent, null))
                 {
                     DestroyNow(go);
                 }
             }
-            live.Clear();
+            lock (live)
+            {
+                live.Clear();
+            }
             Coroutines.Clear();
             scenes.Clear();
             sceneOrder.Clear();
@@ -222,6 +247,7 @@ namespace UnityEngine
             QuitHook = null;
             QuitRequested = false;
             Application.Reset();
+            Screen.SetResolution(1280, 720, false);
             Time.Reset();
             Input.Reset();
             PlayerPrefs.Reset();
@@ -234,7 +260,13 @@ namespace UnityEngine
         /// <summary>The live objects, roots and children, in the order they were made.</summary>
         public static GameObject[] Objects()
         {
-            return live.FindAll(go => !go.destroyed).ToArray();
+            return Array.FindAll(Snapshot(), go => !go.destroyed);
+        }
+
+        /// <summary>True for a blank placeholder made for an unwired serialized field.</summary>
+        public static bool IsPlaceholder(GameObject go)
+        {
+            return !ReferenceEquals(go, null) && go.isPlaceholder;
         }
 
         /// <summary>Delivers OnTriggerEnter(other's collider) to every behaviour of target (a collider is added to other if it has none).</summary>
@@ -245,12 +277,20 @@ namespace UnityEngine
             {
                 c = other.AddComponent<Collider>();
             }
-            foreach (Component comp in target.components.ToArray())
+            SynchronizationContext outer = EnterContext();
+            try
             {
-                if (comp is MonoBehaviour mb && mb.awoken && !mb.destroyed)
+                foreach (Component comp in target.components.ToArray())
                 {
-                    CallMessage(mb, "OnTriggerEnter", c);
+                    if (comp is MonoBehaviour mb && mb.awoken && !mb.destroyed && target.activeInHierarchy)
+                    {
+                        CallMessage(mb, "OnTriggerEnter", c);
+                    }
                 }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(outer);
             }
         }
 
@@ -260,7 +300,7 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> LiveObjects()
         {
-            foreach (GameObject go in live.ToArray())
+            foreach (GameObject go in Snapshot())
             {
                 if (!go.destroyed)
                 {
@@ -269,7 +309,7 @@ namespace UnityEngine
             }
         }
 
-        internal static IEnumerable<Object> FindLive(Type type, bool first)
+        internal static IEnumerable<Object> FindLive(Type type)
         {
             foreach (GameObject go in LiveObjects())
             {
@@ -294,7 +334,18 @@ namespace UnityEngine
 
         internal static void Register(GameObject go)
         {
-            live.Add(go);
+            lock (live)
+            {
+                live.Add(go);
+            }
+        }
+
+        private static GameObject[] Snapshot()
+        {
+            lock (live)
+            {
+                return live.ToArray();
+            }
         }
 
         internal static GameObject LoadPrefab(string path)
@@ -459,7 +510,7 @@ namespace UnityEngine
         private static List<MonoBehaviour> ActiveBehaviours()
         {
             List<MonoBehaviour> list = new List<MonoBehaviour>();
-            foreach (GameObject go in live.ToArray())
+            foreach (GameObject go in Snapshot())
             {
                 if (go.destroyed || !go.activeInHierarchy)
                 {
@@ -535,7 +586,10 @@ namespace UnityEngine
                         c.destroyed = true;
                     }
                     g.destroyed = true;
-                    live.Remove(g);
+                    lock (live)
+                    {
+                        live.Remove(g);
+                    }
                 }
                 Transform parent = go.transform.parent;
                 if (!ReferenceEquals(parent, null))
@@ -651,7 +705,7 @@ namespace UnityEngine
         internal static void SendMessage(GameObject go, string name, object value, bool hasArg, SendMessageOptions options)
         {
             bool received = false;
-            foreach (Component c in go.components.ToArray())
+            foreach (Component c in go.activeInHierarchy ? go.components.ToArray() : new Component[0])
             {
                 if (c is MonoBehaviour && !c.destroyed)
                 {
@@ -666,7 +720,7 @@ namespace UnityEngine
 
         internal static void CallOnAll(string name)
         {
-            foreach (GameObject go in live.ToArray())
+            foreach (GameObject go in Snapshot())
             {
                 foreach (Component c in go.components.ToArray())
                 {
@@ -680,16 +734,16 @@ namespace UnityEngine
 
         // ---- callbacks posted from other threads run at the start of the next frame ----
 
-        private static void EnsureContext()
+        // While the engine runs scripts, SynchronizationContext.Current posts to the start of the next frame.
+        private static SynchronizationContext EnterContext()
         {
             if (context == null)
             {
                 context = new LoopContext();
             }
-            if (SynchronizationContext.Current != context)
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
+            SynchronizationContext outer = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            return outer;
         }
 
         private sealed class LoopContext : SynchronizationContext

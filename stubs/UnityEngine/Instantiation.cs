@@ -97,6 +97,10 @@ namespace UnityEngine
                 }
                 Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.owner = dst;
+                if (c is Behaviour b)
+                {
+                    ((Behaviour)copy).enabled = b.enabled;
+                }
                 dst.components.Add(copy);
                 map[c] = copy;
                 pairs.Add(new KeyValuePair<Component, Component>(c, copy));

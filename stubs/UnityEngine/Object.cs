@@ -126,7 +126,7 @@ namespace UnityEngine
 
         public static Object FindObjectOfType(Type type)
         {
-            foreach (Object o in EngineLoop.FindLive(type, true))
+            foreach (Object o in EngineLoop.FindLive(type))
             {
                 return o;
             }
@@ -140,13 +140,13 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfType(Type type)
         {
-            return new List<Object>(EngineLoop.FindLive(type, false)).ToArray();
+            return new List<Object>(EngineLoop.FindLive(type)).ToArray();
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             List<T> list = new List<T>();
-            foreach (Object o in EngineLoop.FindLive(typeof(T), false))
+            foreach (Object o in EngineLoop.FindLive(typeof(T)))
             {
                 list.Add((T)o);
             }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine, which cannot be had here: PlayerPrefs, kept in a JSON file whose path the host sets
+// Stand-in for the Unity engine, which cannot be had here: PlayerPrefs, kept in a file (JSON) whose path the host sets
 // (EngineLoop.PrefsPath). Every change is written at once, so a restart finds it.
 using System;
 using System.Collections.Generic;
@@ -18,7 +18,7 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        private const string DefaultPath = "PlayerPrefs.json";
+        private const string DefaultPath = "PlayerPrefs.prefs";
         private static readonly object gate = new object();
         private static string filePath = DefaultPath;
         // key -> [kind ("int", "float", "string"), value]

@@ -30,7 +30,7 @@ public class AGCC : MonoBehaviour
 		#region Arcalet API Setting
 		
 		[NonSerialized]
-		internal ArcaletGame ag					= null;
+		internal NorvefenGame ag					= null;
 		
 		#region GameTranslateName
 		[NonSerialized]
@@ -96,7 +96,7 @@ public class AGCC : MonoBehaviour
 			app.Log("@ arcalet_api v2.0.1.1280");
 			DontDestroyOnLoad(this);
 			Screen.sleepTimeout = -1;
-			ArcaletSystem.UnityEnvironment();
+			NorvefenSystem.UnityEnvironment();
 			XBOT.Initialization();
 			bar = GetComponent<Sys_MainBar>(); bar.agcc = this;
 			tips = GetComponent<Sys_Tips>(); tips.agcc = this;
@@ -113,13 +113,13 @@ public class AGCC : MonoBehaviour
 			Application.targetFrameRate = 30;
 		}
 		
-		void OnArcaletStateChange(int state, int code, ArcaletGame ag)
+		void OnArcaletStateChange(int state, int code, NorvefenGame ag)
 		{
 			if (state >= 900)
 				Disconnect();
 		}
 		
-		void MainMsgIn(string m, int delay, ArcaletGame game)
+		void MainMsgIn(string m, int delay, NorvefenGame game)
 		{
 			string decrypted = string.Empty;
 			try
@@ -153,7 +153,7 @@ public class AGCC : MonoBehaviour
 			}
 		}
 		
-		void PrivaMsgIn(string m, int delay, ArcaletGame game)
+		void PrivaMsgIn(string m, int delay, NorvefenGame game)
 		{
 			string decrypted = string.Empty;
 			try
@@ -196,7 +196,7 @@ public class AGCC : MonoBehaviour
 			}
 		}
 		
-		internal void GameMsgIn(string m, int delay, ArcaletScene scene)
+		internal void GameMsgIn(string m, int delay, NorvefenScene scene)
 		{
 			string decrypted = string.Empty;
 			try
@@ -299,7 +299,7 @@ public class AGCC : MonoBehaviour
 			
 		}
 		
-		internal void GameSend(string m, ArcaletScene sn)
+		internal void GameSend(string m, NorvefenScene sn)
 		{
 			try
 			{
@@ -431,16 +431,16 @@ public class AGCC : MonoBehaviour
 	internal void LoginFromOption(string userid, string passwd, Transform tran)
 	{
 		if (ag != null) ag.Dispose();
-		ag							= new ArcaletGame(userid, passwd, gguid, sguid, certificate);
-		ag.onStateChanged			= new ArcaletGame.OnStateChangedHandler(OnArcaletStateChange);
-		ag.onMessageIn				= new ArcaletGame.OnMessageInHandler(MainMsgIn);
-		ag.onPrivateMessageIn		= new ArcaletGame.OnPrivateMessageInHandler(PrivaMsgIn);
-		ag.onCompletion				= new ArcaletGame.OnCompetionHandler(CB_LoginFromOption);
+		ag							= new NorvefenGame(userid, passwd, gguid, sguid, certificate);
+		ag.onStateChanged			= new NorvefenGame.OnStateChangedHandler(OnArcaletStateChange);
+		ag.onMessageIn				= new NorvefenGame.OnMessageInHandler(MainMsgIn);
+		ag.onPrivateMessageIn		= new NorvefenGame.OnPrivateMessageInHandler(PrivaMsgIn);
+		ag.onCompletion				= new NorvefenGame.OnCompetionHandler(CB_LoginFromOption);
 		ag.token					= tran;
 		ag.Launch();
 	}
 	
-	void CB_LoginFromOption(int code, ArcaletGame game)
+	void CB_LoginFromOption(int code, NorvefenGame game)
 	{
 		if (code != 0)
 		{
@@ -456,7 +456,7 @@ public class AGCC : MonoBehaviour
 		
 		comm.loginState = LoginState.ServerItem;
 		string[] iguid 				= new string[] {iguid_sys, iguid_app};
-		ArcaletItem.GetItemClass(ag, iguid, new OnCallCompletionWithData(CB_ServerSettings), null);
+		NorvefenItem.GetItemClass(ag, iguid, new OnCallCompletionWithData(CB_ServerSettings), null);
 	}
 	
 	IEnumerator Option_LoginFailed(Transform tran)
@@ -483,11 +483,11 @@ public class AGCC : MonoBehaviour
 		
 		if (ag.GetUserGrade() == 0)
 		{
-			ArcaletSystem.UpgradeUser(ag, user, password, mail, new OnCallCompletion(CB_NewAccountFromOption), account);	
+			NorvefenSystem.UpgradeUser(ag, user, password, mail, new OnCallCompletion(CB_NewAccountFromOption), account);	
 		}
 		else
 		{
-			ArcaletSystem.ApplyNewUser(gguid, certificate, user, password, mail, new OnCallCompletion(CB_NewAccountFromOption), account);	
+			NorvefenSystem.ApplyNewUser(gguid, certificate, user, password, mail, new OnCallCompletion(CB_NewAccountFromOption), account);	
 		}
 	}
 	
@@ -595,7 +595,7 @@ public class AGCC : MonoBehaviour
 	internal void InAppBilling(int id, string receipt, string signature, string msg)
 	{	
 		string[] array = {"0", id.ToString(), receipt, signature, msg};
-		ArcaletShop.CommitInAppBilling(ag, iguid_goldcoin[id], 0, receipt, signature, 7, new OnCallCompletion(CB_InAppBilling), array);
+		NorvefenShop.CommitInAppBilling(ag, iguid_goldcoin[id], 0, receipt, signature, 7, new OnCallCompletion(CB_InAppBilling), array);
 		effe.Loading(true);
 	}
 	
@@ -619,7 +619,7 @@ public class AGCC : MonoBehaviour
 			}
 			
 			array[0] = retry.ToString();
-			ArcaletShop.CommitInAppBilling(ag, iguid_goldcoin[int.Parse(array[1])], 0, array[2], array[3], 7, new OnCallCompletion(CB_InAppBilling), array);
+			NorvefenShop.CommitInAppBilling(ag, iguid_goldcoin[int.Parse(array[1])], 0, array[2], array[3], 7, new OnCallCompletion(CB_InAppBilling), array);
 			return;
 		}
 		
@@ -653,7 +653,7 @@ public class AGCC : MonoBehaviour
 		}
 			
 		
-		ArcaletItem.GetItemInstanceAttribute(ag, iguid_pr, comm.itemID, "gold", new OnCallCompletionWithData(CB_UpdatePlayerGold), 5);
+		NorvefenItem.GetItemInstanceAttribute(ag, iguid_pr, comm.itemID, "gold", new OnCallCompletionWithData(CB_UpdatePlayerGold), 5);
 	}
 	
 	void CB_UpdatePlayerGold(int code, object data, object token)
@@ -669,7 +669,7 @@ public class AGCC : MonoBehaviour
 			}
 			
 			retry++;
-			ArcaletItem.GetItemInstanceAttribute(ag, iguid_pr, comm.itemID, "gold", new OnCallCompletionWithData(CB_UpdatePlayerGold), retry);
+			NorvefenItem.GetItemInstanceAttribute(ag, iguid_pr, comm.itemID, "gold", new OnCallCompletionWithData(CB_UpdatePlayerGold), retry);
 			return;
 		}
 		
@@ -706,7 +706,7 @@ public class AGCC : MonoBehaviour
 	
 	void Relogin()
 	{
-		if (app.scene == GameScene.title) return;
+		if (app.scene == GameScene.logo) return;
 		comm.relogin = true;
 	}
 	
@@ -739,7 +739,7 @@ public class AGCC : MonoBehaviour
 		if (user[0] == string.Empty || user[1] == string.Empty)
 		{
 			app.Log("No Account");
-			ArcaletSystem.ApplyNewUser(gguid, certificate, new OnCallCompletionWithData(CB_SysAccount), null);
+			NorvefenSystem.ApplyNewUser(gguid, certificate, new OnCallCompletionWithData(CB_SysAccount), null);
 		}
 		else
 		{
@@ -778,15 +778,15 @@ public class AGCC : MonoBehaviour
 		effe.Loading(true);
 		comm					= new Communication();
 		comm.loginState			= LoginState.ArcaletLaunch;
-		ag						= new ArcaletGame(userid, passwd, gguid, sguid, certificate);
-		ag.onStateChanged		= new ArcaletGame.OnStateChangedHandler(OnArcaletStateChange);
-		ag.onMessageIn			= new ArcaletGame.OnMessageInHandler(MainMsgIn);
-		ag.onPrivateMessageIn	= new ArcaletGame.OnPrivateMessageInHandler(PrivaMsgIn);
-		ag.onCompletion			= new ArcaletGame.OnCompetionHandler(CB_ArcaletLaunch);
+		ag						= new NorvefenGame(userid, passwd, gguid, sguid, certificate);
+		ag.onStateChanged		= new NorvefenGame.OnStateChangedHandler(OnArcaletStateChange);
+		ag.onMessageIn			= new NorvefenGame.OnMessageInHandler(MainMsgIn);
+		ag.onPrivateMessageIn	= new NorvefenGame.OnPrivateMessageInHandler(PrivaMsgIn);
+		ag.onCompletion			= new NorvefenGame.OnCompetionHandler(CB_ArcaletLaunch);
 		ag.Launch();
 	}
 	
-	void CB_ArcaletLaunch(int code, ArcaletGame ag)
+	void CB_ArcaletLaunch(int code, NorvefenGame ag)
 	{
 		if (code != 0)
 		{
@@ -811,7 +811,7 @@ public class AGCC : MonoBehaviour
 		{
 			iguid_app	= iguid_apps[1];
 		}
-		else if (app.market == MarketType.WebSite)
+		else if (app.market == MarketType.Web)
 		{
 			iguid_app	= iguid_apps[2];
 		}
@@ -821,7 +821,7 @@ public class AGCC : MonoBehaviour
 		}
 		
 		string[] iguid = new string[] {iguid_sys, iguid_app};
-		ArcaletItem.GetItemClass(ag, iguid, new OnCallCompletionWithData(CB_ServerSettings), null);
+		NorvefenItem.GetItemClass(ag, iguid, new OnCallCompletionWithData(CB_ServerSettings), null);
 	}
 
 	void CB_ServerSettings(int code, object data, object token)
@@ -1002,7 +1002,7 @@ public class AGCC : MonoBehaviour
 		comm.dailyGift		= int.Parse(msg[1]);
 		comm.eventGift		= int.Parse(msg[2]);
 		comm.loginState 	= LoginState.PlayerInfoCheck;
-		ArcaletItem.GetItemInstance(ag, iguid_pr, new OnCallCompletionWithData(CB_GetPlayerInfo), 0);
+		NorvefenItem.GetItemInstance(ag, iguid_pr, new OnCallCompletionWithData(CB_GetPlayerInfo), 0);
 	}
 	
 	void CB_GetPlayerInfo(int code, object data, object token)
@@ -1192,7 +1192,7 @@ public class AGCC : MonoBehaviour
 		effe.PlaySE(SEType.welcome);
 		bar.guide.text = "WELCOME TO X-BOT WAR";
 		
-		ArcaletScore.GetPlayerRank(ag, lguid_medal, 2, new OnCallCompletionWithData(CB_GetPlayerRank), 0);
+		NorvefenScore.GetPlayerRank(ag, lguid_medal, 2, new OnCallCompletionWithData(CB_GetPlayerRank), 0);
 		
 		try
 		{
@@ -1228,7 +1228,7 @@ public class AGCC : MonoBehaviour
 				return;
 			}
 			
-			ArcaletScore.GetPlayerRank(ag, lguid_medal, 2, new OnCallCompletionWithData(CB_GetPlayerRank), retry);
+			NorvefenScore.GetPlayerRank(ag, lguid_medal, 2, new OnCallCompletionWithData(CB_GetPlayerRank), retry);
 			return;
 		}
 		
@@ -1277,7 +1277,7 @@ public class AGCC : MonoBehaviour
 			{
 				app.firstLaunch = false;
 				
-				if (app.market == MarketType.WebSite)
+				if (app.market == MarketType.Web)
 				{
 					menu.SendMessage("ShowWebLoginPage", true);
 				}
@@ -1298,7 +1298,7 @@ public class AGCC : MonoBehaviour
 				if (comm.relogin)
 				{
 					bar.lockOpration = true;
-					if (app.market == MarketType.WebSite)
+					if (app.market == MarketType.Web)
 					{
 						menu.SendMessage("ShowWebLoginPage", true);
 					}
@@ -1341,7 +1341,7 @@ public class AGCC : MonoBehaviour
 		if (comm.relogin)
 		{
 			bar.lockOpration = true;
-			if (app.market == MarketType.WebSite)
+			if (app.market == MarketType.Web)
 			{
 				menu.SendMessage("ShowWebLoginPage", true);
 			}
@@ -1375,7 +1375,7 @@ public class AGCC : MonoBehaviour
 		System.TimeSpan time 						= new System.TimeSpan(System.DateTime.Now.Ticks - lasttime.Ticks);
 		if (time.TotalHours > 1)
 		{
-			ArcaletScore.GetLeaderBoard(ag, lguid_medal, 2, 0, new OnCallCompletionWithData(CB_GetLeaderBoard), 0, 100);
+			NorvefenScore.GetLeaderBoard(ag, lguid_medal, 2, 0, new OnCallCompletionWithData(CB_GetLeaderBoard), 0, 100);
 		}
 		else
 		{
@@ -1393,7 +1393,7 @@ public class AGCC : MonoBehaviour
 		{
 			retry++;
 			if (retry > 5) return;
-			ArcaletScore.GetLeaderBoard(ag, lguid_medal, 2, 0, new OnCallCompletionWithData(CB_GetLeaderBoard), retry, 100);
+			NorvefenScore.GetLeaderBoard(ag, lguid_medal, 2, 0, new OnCallCompletionWithData(CB_GetLeaderBoard), retry, 100);
 			return;
 		}
 		

@@ -1,12 +1,11 @@
 using UnityEngine;
-using Arcaleting;
 
 public class Sys_Match : MonoBehaviour
 {
 	public int		sid;
 	
 	internal AGCC	agcc;
-	internal ArcaletScene	sn;
+	internal NorvefenScene	sn;
 	string	sguid_game = "00000000-0000-0000-0000-000000000000";
 	
 	internal void SwitchGameScene(string[] cmd)
@@ -18,14 +17,14 @@ public class Sys_Match : MonoBehaviour
 	
 	internal void EnterScene()
 	{
-		sn = new ArcaletScene(agcc.ag, sguid_game, sid);
+		sn = new NorvefenScene(agcc.ag, sguid_game, sid);
 		sn.onMessageIn = agcc.GameMsgIn;
 		sn.onCompletion = CB_EnterScene;
 		sn.token = new int[]{sid, 5};
 		sn.Launch();		
 	}
 	
-	void CB_EnterScene(int code, ArcaletScene scene)
+	void CB_EnterScene(int code, NorvefenScene scene)
 	{
 		if(code != 0)
 		{
@@ -35,7 +34,7 @@ public class Sys_Match : MonoBehaviour
 				agcc.Disconnect();
 				return;
 			}
-			sn = new ArcaletScene(agcc.ag, sguid_game, token[0]);
+			sn = new NorvefenScene(agcc.ag, sguid_game, token[0]);
 			sn.onMessageIn = agcc.GameMsgIn;
 			sn.onCompletion = CB_EnterScene;
 			sn.token = token;

@@ -13,7 +13,7 @@ public class Sys_Tips : MonoBehaviour
 	
 	private void Update()
 	{
-		if(agcc.app.scene == ArcaletApp.SM.Sps) return;
+		if(agcc.app.scene == GameScene.logo) return;
 		
 		if(Input.GetKeyDown("escape"))
 		{
@@ -129,7 +129,7 @@ public class Sys_Tips : MonoBehaviour
 	internal void ReloginFromTip()
 	{
 		ClearCurrentTip();
-		if(agcc.app.market == ArcaletApp.AM.arcaletweb)
+		if(agcc.app.market == MarketType.Web)
 		{
 			agcc.menu.StartCoroutine("ShowWebLoginPage", true);
 			return;

@@ -78,8 +78,8 @@ public class Ranking : MonoBehaviour {
 		
 		//save time stamp
 		if(len>=100) PlayerPrefs.SetString("xbot_ranktime",System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-		PlayerPrefs.SetString("rankUpdateTime",ArcaletSystem.ServerTimeOfLastApiCall());
-		DateTime _serverTime = System.Convert.ToDateTime(ArcaletSystem.ServerTimeOfLastApiCall());
+		PlayerPrefs.SetString("rankUpdateTime",NorvefenSystem.ServerTimeOfLastApiCall());
+		DateTime _serverTime = System.Convert.ToDateTime(NorvefenSystem.ServerTimeOfLastApiCall());
 		DateTime _sun = _serverTime.AddDays(1-((int)_serverTime.DayOfWeek)+6).Date;
 		TimeSpan ts = new TimeSpan(_sun.Ticks-_serverTime.Ticks);
 		nextUpdateTime.text = string.Format("{0}Day {1}Hr {2}Min",ts.Days,ts.Hours,ts.Minutes);

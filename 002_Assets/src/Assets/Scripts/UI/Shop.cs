@@ -105,7 +105,7 @@ public class Shop : MonoBehaviour {
 	
 	private void StandaloneShop(){
 		agcc.effe.Loading(true);
-		ArcaletItem.GetMallURL(agcc.ag,1,string.Empty,CB_GetMallURL,null);
+		NorvefenItem.GetMallURL(agcc.ag,1,string.Empty,CB_GetMallURL,null);
 	}
 
 	void CB_GetMallURL(int code, object data, object token){

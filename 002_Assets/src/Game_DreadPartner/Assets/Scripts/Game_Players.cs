@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Collections;
 
 // 玩家訊息集結點
 public class Game_Players : MonoBehaviour {

@@ -1,0 +1,7 @@
+// Stand-in for Google Mobile Ads' AdRequest: only named by the game's own GoogleMobileAds.Common interfaces.
+namespace GoogleMobileAds.Api
+{
+    public class AdRequest
+    {
+    }
+}
