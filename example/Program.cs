@@ -275,10 +275,6 @@ public static class Host
     {
         foreach (GameObject go in EngineLoop.Objects())
         {
-            if (!go.activeInHierarchy || EngineLoop.IsPlaceholder(go) && go.GetComponent<UILabel>() == null && go.GetComponent<UIInput>() == null)
-            {
-                continue;
-            }
             string text = "";
             foreach (UILabel label in go.GetComponents<UILabel>())
             {
@@ -287,6 +283,10 @@ public static class Host
             foreach (UIInput input in go.GetComponents<UIInput>())
             {
                 text += " [" + input.value + "]";
+            }
+            if (!go.activeInHierarchy || EngineLoop.IsPlaceholder(go) && text == "")
+            {
+                continue;
             }
             Console.WriteLine(Path(go.transform) + text);
         }

@@ -182,6 +182,7 @@ public class RuntimeTests
         Assert.True(context.posts > 0);
         posted.Dispose();
 
+        UnityEngine.EngineLoop.Reset();
         NorvefenSystem.UnityEnvironment();
         try
         {

@@ -174,10 +174,18 @@ namespace GameService
                 string name = context.Request.Url.AbsolutePath.Trim('/');
                 string text;
                 string type = "text/xml; charset=utf-8";
+                byte[] picture = null;
                 if (name == "mall")
                 {
                     text = api.Mall(q);
                     type = "text/html; charset=utf-8";
+                }
+                else if (name == "ad.png")
+                {
+                    // the ad picture (a blank placeholder) for the data file's Ad_PIC entries
+                    text = "";
+                    picture = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, name));
+                    type = "image/png";
                 }
                 else
                 {
@@ -189,7 +197,7 @@ namespace GameService
                     text = "no such path";
                     type = "text/plain";
                 }
-                byte[] body = Encoding.UTF8.GetBytes(text);
+                byte[] body = picture ?? Encoding.UTF8.GetBytes(text);
                 context.Response.ContentType = type;
                 context.Response.ContentLength64 = body.Length;
                 context.Response.OutputStream.Write(body, 0, body.Length);

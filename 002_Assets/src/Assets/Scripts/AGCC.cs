@@ -944,7 +944,7 @@ public class AGCC : MonoBehaviour
 		comm.loginState = LoginState.PassGateCheck;
 		if (!server.passgate) 
 		{ 
-			Disconnect(); 
+			if (ag != null) { ag.Dispose(); ag = null; }
 			tips.StartCoroutine("ServerClosed"); 
 			bar.guide.text = "LOGIN FAILED";
 			return; 
