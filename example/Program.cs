@@ -113,6 +113,7 @@ public static class Host
                 b.transform.parent = manager.bullets;
                 b.SetActive(false);
             }
+            manager.hitEffe = new[] { new GameObject("Hit Effect").AddComponent<ParticleSystem>() };
             GameObject cam = new GameObject("Main Camera");
             cam.AddComponent<Camera>();
             cam.AddComponent<XBotCam>();
@@ -137,7 +138,13 @@ public static class Host
         Prefab<Upgrade>("Tips/Upgrade");
         Prefab<NotEnoughGold>("Tips/InsufficientGold");
         Prefab<PresentCompleted>("Tips/PresentComplet");
-        Prefab<Options>("Options");
+        EngineLoop.RegisterPrefab("Options", () =>
+        {
+            // the prefab's three pages (settings, account, register) that Options.Show switches between
+            GameObject go = new GameObject("Options");
+            go.AddComponent<Options>().page = new GameObject[3];
+            return go;
+        });
         Prefab<Present>("Present");
         Prefab<Shop>("Shop");
         Prefab<Ranking>("Ranking");

@@ -299,7 +299,8 @@ namespace GameService
             }
         }
 
-        // A channel message from a subscribed player goes to every other subscriber (and, for a scene, to SceneMessage).
+        // A channel message from a subscribed player goes to every other subscriber; a scene message to every member,
+        // the sender too (the game handles its own respawn when it comes back), and to SceneMessage.
         public void ChannelSend(Session from, int channel, string msg, DateTime received)
         {
             List<Session> targets;
@@ -310,8 +311,8 @@ namespace GameService
                 {
                     return;
                 }
-                targets = Sessions.Values.Where(t => t != from && t.Channels.Contains(channel)).ToList();
                 isScene = Scenes.ContainsKey(channel);
+                targets = Sessions.Values.Where(t => (t != from || isScene) && t.Channels.Contains(channel)).ToList();
             }
             foreach (Session t in targets)
             {

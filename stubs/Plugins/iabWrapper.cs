@@ -10,6 +10,12 @@ public class iabWrapper : MonoBehaviour
     private static bool nextPaid;
     private static readonly HashSet<string> paidTokens = new HashSet<string>();
 
+    // The plug-in's object lives across scenes, as the real plug-in keeps it (the game finds it after "MainMenu" loads).
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+
     // For tests only: the next purchase is answered paid, with a purchase token that consume_inapp accepts once.
     public static void SetPaidForTest()
     {

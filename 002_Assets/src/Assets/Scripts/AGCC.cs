@@ -148,7 +148,7 @@ public class AGCC : MonoBehaviour
 			{
 				Debug.LogWarning("MainMsgIn Exception: " + decrypted);
 				Debug.LogWarning(e.ToString());
-				string functionName = string.Format("MainMsgIn{{0}}", decrypted);
+				string functionName = string.Format("MainMsgIn{{{0}}}", decrypted);
 				PlayerException(functionName, e.ToString());
 			}
 		}
@@ -191,7 +191,7 @@ public class AGCC : MonoBehaviour
 			{
 				Debug.LogWarning("PrivaMsgIn Exception: " + decrypted);
 				Debug.LogWarning(e.ToString());
-				string functionName = string.Format("PrivaMsgIn{{0}}", decrypted);
+				string functionName = string.Format("PrivaMsgIn{{{0}}}", decrypted);
 				PlayerException(functionName, e.ToString());
 			}
 		}
@@ -248,7 +248,7 @@ public class AGCC : MonoBehaviour
 			{
 				Debug.LogWarning("GameMsgIn Exception: " + decrypted);
 				Debug.LogWarning(e.ToString());
-				string functionName = string.Format("GameMsgIn{{0}}", decrypted);
+				string functionName = string.Format("GameMsgIn{{{0}}}", decrypted);
 				PlayerException(functionName, e.ToString());
 			}
 		}

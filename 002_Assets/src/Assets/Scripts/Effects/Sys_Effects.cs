@@ -152,13 +152,13 @@ public class Sys_Effects : MonoBehaviour
 	internal IEnumerator DP_Matchfail()
 	{
 		agcc.match.LeaveScene();
-		match.MatchFailed();
 		
 		yield return agcc.tips.currentTip = Instantiate(Resources.Load("Tips/MatchFailed")) as GameObject;
 		agcc.tips.currentTip.transform.parent = agcc.tips.uiRoot;
 		agcc.tips.currentTip.transform.localPosition = Vector3.zero;
 		agcc.tips.currentTip.transform.localScale = Vector3.one;
-		agcc.tips.currentTip.SendMessage("Show");
+		agcc.tips.currentTip.SendMessage("ShowWithoutTarget");
+		match.MatchFailed();
 		PlaySE(SEType.matchfailed);
 		PlaySE(SEType.winOpen);
 		

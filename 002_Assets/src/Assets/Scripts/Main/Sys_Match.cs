@@ -48,7 +48,7 @@ public class Sys_Match : MonoBehaviour
 
 	internal void LeaveScene()
 	{
-		sn.Leave(CB_LeaveScene, null);
+		if(sn != null) sn.Leave(CB_LeaveScene, null);
 	}
 	
 	internal void CB_LeaveScene(int code, object token)

@@ -58,7 +58,7 @@ public class OprationTip : MonoBehaviour
 		
 		scale.PlayReverse();
 		yield return new WaitForSeconds(scale.duration);
-		if(target != null && type == TipType.None)
+		if(target != null && type != TipType.MatchFailed)
 			target.SendMessage("UnlockOpration", SendMessageOptions.DontRequireReceiver);
 		
 		Destroy(gameObject);
