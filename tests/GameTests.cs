@@ -67,6 +67,21 @@ public class GameTests : IDisposable
     }
 
     [Fact]
+    public void WebMarketLogsInFromItsLoginPage()
+    {
+        string[] account = TestService.NewAccount();
+        _ = TestService.Service;
+        Host.Start(prefs, RuntimePlatform.WindowsWebPlayer, MarketType.Web);
+        TestGame.Run("wait 3");
+        Assert.True(TestGame.Live("webLoginPage"));
+        Assert.Null(Host.Find("AGCC").GetComponent<AGCC>().ag);
+        TestGame.Run("type webUserid " + account[0], "type webPasswd " + account[1], "click MainMenu MenuButton Login");
+        TestGame.Tip("SetNickname(Clone)");
+        Assert.False(TestGame.Live("webLoginPage"));
+        Assert.Equal(account[0], PlayerPrefs.GetString("xbot_userid"));
+    }
+
+    [Fact]
     public void LoginFailuresShowTheirTip()
     {
         string[] account = TestService.NewAccount();

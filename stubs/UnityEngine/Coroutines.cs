@@ -22,14 +22,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
@@ -42,18 +34,6 @@ namespace UnityEngine
 
         internal Coroutine()
         {
-        }
-
-        internal bool Runs(IEnumerator routine)
-        {
-            foreach (IEnumerator e in stack)
-            {
-                if (ReferenceEquals(e, routine))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         internal bool Ready()

@@ -15,7 +15,6 @@ namespace UnityEngine
 
         private static readonly List<GameObject> live = new List<GameObject>();
         private static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        private static readonly List<string> sceneOrder = new List<string>();
         private static readonly Dictionary<string, Func<GameObject>> prefabs = new Dictionary<string, Func<GameObject>>();
         private static readonly Dictionary<string, GameObject> prefabCache = new Dictionary<string, GameObject>();
         private static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
@@ -48,10 +47,6 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build)
         {
-            if (!scenes.ContainsKey(name))
-            {
-                sceneOrder.Add(name);
-            }
             scenes[name] = build;
         }
 
@@ -81,7 +76,6 @@ namespace UnityEngine
                     }
                 }
                 Application.loadedLevelName = name;
-                Application.loadedLevel = sceneOrder.IndexOf(name);
                 build();
             });
         }
@@ -235,7 +229,6 @@ namespace UnityEngine
             }
             Coroutines.Clear();
             scenes.Clear();
-            sceneOrder.Clear();
             prefabs.Clear();
             prefabCache.Clear();
             destroyQueue.Clear();
@@ -247,7 +240,6 @@ namespace UnityEngine
             QuitHook = null;
             QuitRequested = false;
             Application.Reset();
-            Screen.SetResolution(1280, 720, false);
             Time.Reset();
             Input.Reset();
             PlayerPrefs.Reset();
@@ -756,35 +748,6 @@ namespace UnityEngine
                 {
                     posted.Enqueue(new KeyValuePair<SendOrPostCallback, object>(d, state));
                 }
-            }
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (Current == this)
-                {
-                    d(state);
-                    return;
-                }
-                using (ManualResetEventSlim done = new ManualResetEventSlim())
-                {
-                    Post(s =>
-                    {
-                        try
-                        {
-                            d(s);
-                        }
-                        finally
-                        {
-                            done.Set();
-                        }
-                    }, state);
-                    done.Wait();
-                }
-            }
-
-            public override SynchronizationContext CreateCopy()
-            {
-                return this;
             }
 
             internal void Drain()

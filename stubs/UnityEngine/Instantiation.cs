@@ -74,7 +74,6 @@ namespace UnityEngine
         {
             GameObject dst = new GameObject(src.name, false);
             dst.tag = src.tag;
-            dst.layer = src.layer;
             dst.isPlaceholder = src.isPlaceholder;
             if (!src.activeSelf)
             {

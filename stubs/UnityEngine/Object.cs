@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine, which cannot be had here: the base of every engine object, with Unity's null
 // (a destroyed object == null and is false), Destroy, DontDestroyOnLoad, Instantiate and FindObjectOfType.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 
 namespace UnityEngine
@@ -17,11 +16,6 @@ namespace UnityEngine
         {
             get { return objectName; }
             set { objectName = value; }
-        }
-
-        public int GetInstanceID()
-        {
-            return instanceId;
         }
 
         internal static bool IsAlive(Object o)
@@ -72,11 +66,6 @@ namespace UnityEngine
             return instanceId;
         }
 
-        public override string ToString()
-        {
-            return name + " (" + GetType().FullName + ")";
-        }
-
         public static void Destroy(Object obj)
         {
             Destroy(obj, 0f);
@@ -89,11 +78,6 @@ namespace UnityEngine
             {
                 EngineLoop.ScheduleDestroy(obj, t);
             }
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            EngineLoop.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -114,16 +98,6 @@ namespace UnityEngine
             return Instantiation.Copy(original, null, null);
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Instantiation.Copy(original, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Instantiation.Copy(original, null, null);
-        }
-
         public static Object FindObjectOfType(Type type)
         {
             foreach (Object o in EngineLoop.FindLive(type))
@@ -131,26 +105,6 @@ namespace UnityEngine
                 return o;
             }
             return null;
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T));
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return new List<Object>(EngineLoop.FindLive(type)).ToArray();
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            List<T> list = new List<T>();
-            foreach (Object o in EngineLoop.FindLive(typeof(T)))
-            {
-                list.Add((T)o);
-            }
-            return list.ToArray();
         }
     }
 }

@@ -21,7 +21,7 @@ namespace UnityEngine
         private const string DefaultPath = "PlayerPrefs.prefs";
         private static readonly object gate = new object();
         private static string filePath = DefaultPath;
-        // key -> [kind ("int", "float", "string"), value]
+        // key -> [kind ("int", "string"), value]
         private static Dictionary<string, string[]> entries;
 
         internal static string FilePath
@@ -45,11 +45,6 @@ namespace UnityEngine
             Set(key, "int", value.ToString(CultureInfo.InvariantCulture));
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, "float", value.ToString("R", CultureInfo.InvariantCulture));
-        }
-
         public static void SetString(string key, string value)
         {
             Set(key, "string", value ?? "");
@@ -64,17 +59,6 @@ namespace UnityEngine
         {
             string v = Get(key, "int");
             return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture);
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            string v = Get(key, "float");
-            return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
         }
 
         public static string GetString(string key)
@@ -92,26 +76,6 @@ namespace UnityEngine
             lock (gate)
             {
                 return Entries().ContainsKey(key);
-            }
-        }
-
-        public static void DeleteKey(string key)
-        {
-            lock (gate)
-            {
-                if (Entries().Remove(key))
-                {
-                    Write();
-                }
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (gate)
-            {
-                Entries().Clear();
-                Write();
             }
         }
 

@@ -2,7 +2,6 @@
 // A coroutine that yields it resumes once isDone.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -17,16 +16,10 @@ namespace UnityEngine
         private volatile bool finished;
         private string failure;
         private byte[] body = new byte[0];
-        private Dictionary<string, string> received = new Dictionary<string, string>();
         private Texture2D loadedTexture;
 
         public WWW(string url)
             : this(url, null, (IDictionary)null)
-        {
-        }
-
-        public WWW(string url, byte[] postData)
-            : this(url, postData, (IDictionary)null)
         {
         }
 
@@ -35,14 +28,8 @@ namespace UnityEngine
         {
         }
 
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
-            : this(url, postData, (IDictionary)headers)
-        {
-        }
-
         private WWW(string url, byte[] postData, IDictionary headers)
         {
-            this.url = url;
             HttpRequestMessage request;
             try
             {
@@ -86,17 +73,6 @@ namespace UnityEngine
                 using (HttpResponseMessage response = await client.SendAsync(request, cancel.Token).ConfigureAwait(false))
                 {
                     body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                    Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers)
-                    {
-                        headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                    }
-                    foreach (KeyValuePair<string, IEnumerable<string>> h in response.Content.Headers)
-                    {
-                        headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                    }
-                    headers["STATUS"] = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
-                    received = headers;
                     if (!response.IsSuccessStatusCode)
                     {
                         failure = (int)response.StatusCode + " " + response.ReasonPhrase;
@@ -118,12 +94,9 @@ namespace UnityEngine
             }
         }
 
-        public string url { get; private set; }
         public bool isDone { get { return finished; } }
-        public float progress { get { return finished ? 1f : 0f; } }
         public string error { get { return finished ? failure : null; } }
         public byte[] bytes { get { return finished ? body : new byte[0]; } }
-        public Dictionary<string, string> responseHeaders { get { return finished ? received : new Dictionary<string, string>(); } }
 
         public string text
         {
@@ -144,16 +117,6 @@ namespace UnityEngine
                 }
                 return loadedTexture;
             }
-        }
-
-        public static string EscapeURL(string s)
-        {
-            return Uri.EscapeDataString(s);
-        }
-
-        public static string UnEscapeURL(string s)
-        {
-            return Uri.UnescapeDataString(s);
         }
 
         public void Dispose()

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine, which cannot be had here: the scenes and prefabs are not written, so their wiring is
-// blank. When a component is made, each null serialized field (public or [SerializeField]) whose type is a component,
+// blank. When a component is made, each null public field whose type is a component,
 // GameObject, an array or list of them, or a [Serializable] class gets a blank placeholder: a child object named after
 // the field, with that component. Placeholders are marked; GetComponent on one adds the missing component blank.
 using System;
@@ -56,7 +56,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !f.IsPublic)
                     {
                         continue;
                     }

@@ -10,10 +10,4 @@ public class UIInput : MonoBehaviour
         get { return inputValue; }
         set { inputValue = value ?? ""; }
     }
-
-    public string text
-    {
-        get { return value; }
-        set { this.value = value; }
-    }
 }
