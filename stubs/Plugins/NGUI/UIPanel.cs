@@ -3,18 +3,7 @@ using UnityEngine;
 
 public class UIPanel : MonoBehaviour
 {
-    private int panelDepth;
-    private Vector2 offset;
+    public int depth { get; set; }
 
-    public int depth
-    {
-        get { return panelDepth; }
-        set { panelDepth = value; }
-    }
-
-    public Vector2 clipOffset
-    {
-        get { return offset; }
-        set { offset = value; }
-    }
+    public Vector2 clipOffset { get; set; }
 }

@@ -3,20 +3,9 @@ using UnityEngine;
 
 public class UIWidget : MonoBehaviour
 {
-    private Color widgetColor = Color.white;
-    private int widgetDepth;
+    public Color color { get; set; } = Color.white;
 
-    public Color color
-    {
-        get { return widgetColor; }
-        set { widgetColor = value; }
-    }
-
-    public int depth
-    {
-        get { return widgetDepth; }
-        set { widgetDepth = value; }
-    }
+    public int depth { get; set; }
 
     public virtual void MakePixelPerfect()
     {
@@ -36,22 +25,10 @@ public class UILabel : UIWidget
 
 public class UISprite : UIWidget
 {
-    private string sprite;
-
-    public string spriteName
-    {
-        get { return sprite; }
-        set { sprite = value; }
-    }
+    public string spriteName { get; set; }
 }
 
 public class UITexture : UIWidget
 {
-    private Texture texture;
-
-    public Texture mainTexture
-    {
-        get { return texture; }
-        set { texture = value; }
-    }
+    public Texture mainTexture { get; set; }
 }
