@@ -237,9 +237,7 @@ public class BattleTests : IDisposable
         Match screen = Agcc.effe.match;
         Assert.Equal("0/0/88/99", screen.medal[0].text + "/" + screen.medal[1].text + "/" + screen.robot[0].spriteName + "/" + screen.robot[1].spriteName);
         Assert.InRange(int.Parse(screen.timer.text), 1, 10);
-        string shown = other.Show();
-        Assert.Contains("Match(Clone)/nickname \"Alpha\"\n", shown);
-        Assert.Contains("Match(Clone)/nickname \"Bravo\"\n", shown);
+        string shown = other.Shows("Match(Clone)/nickname \"Alpha\"\n", "Match(Clone)/nickname \"Bravo\"\n");
         Assert.Matches("Match\\(Clone\\)/timer \"([1-9]|10)\"\n", shown);
     }
 
@@ -268,11 +266,7 @@ public class BattleTests : IDisposable
         Assert.StartsWith("11", Game.timer.timer.text);
 
         other.Until("dp_play");
-        string shown = other.Show();
-        Assert.Contains("Bot_99(Clone)\n", shown);
-        Assert.Contains("Remote_88(Clone)\n", shown);
-        Assert.Contains("AGCC/gold \"1,900\"", shown);
-        Assert.Contains("GameManager/timer \"11", shown);
+        other.Shows("Bot_99(Clone)\n", "Remote_88(Clone)\n", "AGCC/gold \"1,900\"", "GameManager/timer \"11");
         Assert.Equal("1900", Held(Agcc.ag.gameUserid, "gold"));
         Assert.Equal("1900", Held(other.Userid, "gold"));
     }
@@ -311,9 +305,7 @@ public class BattleTests : IDisposable
         Assert.Equal(Vector3.one, Game.ui.UIs[0].energy.transform.localScale);
 
         other.Until("respawn:0");
-        string shown = other.Show();
-        Assert.Contains("GameManager/kill \"Bravo\"\nGameManager/dead \"Alpha\"\n", shown);
-        Assert.Contains("GameManager/info \"1st    KILL-01    DEAD-00\"", shown);
+        other.Shows("GameManager/kill \"Bravo\"\nGameManager/dead \"Alpha\"\n", "GameManager/info \"1st    KILL-01    DEAD-00\"");
         Assert.DoesNotContain("Exception", other.Log());
     }
 
