@@ -92,6 +92,11 @@ public class ItemScoreShopTests
         object[] gone = Data(cb => NorvefenItem.GetItemInstanceAttribute(game, IguidPr, second, "gold", cb, null));
         Assert.Equal(1006, gone[0]);
         Assert.Null(gone[1]);
+
+        int pack = Ok<int>(Data(cb => NorvefenItem.NewItemInstance(game, IguidGold50, cb, null)));
+        List<Hashtable> both = Ok<List<Hashtable>>(Data(cb => NorvefenItem.GetItemInstance(game, new[] { IguidPr, IguidGold50 }, cb, null)));
+        Assert.Equal(new[] { id, pack }, both.Select(i => int.Parse((string)i["id"])));
+        Assert.Equal(1005, Data(cb => NorvefenItem.GetItemInstance(game, new[] { IguidPr, "unknown" }, cb, null))[0]);
         game.Dispose();
     }
 

@@ -441,13 +441,15 @@ namespace GameService
         object ItemInstances(Account a, NameValueCollection q)
         {
             string iguid = q["iguid"];
-            List<Item> items = a.Items.Where(i => string.IsNullOrEmpty(iguid) || i.Iguid == iguid).ToList();
+            List<Item> items = a.Items.Where(i => string.IsNullOrEmpty(iguid) || iguid.Split(',').Contains(i.Iguid)).ToList();
             if (!string.IsNullOrEmpty(iguid))
             {
-                ItemClass c = Class(iguid);
-                if (items.Count == 0 && q["autonew"] == "true")
+                foreach (ItemClass c in iguid.Split(',').Select(Class).ToList())
                 {
-                    items.Add(state.NewItem(a, c));
+                    if (!items.Any(i => i.Iguid == c.Iguid) && q["autonew"] == "true")
+                    {
+                        items.Add(state.NewItem(a, c));
+                    }
                 }
             }
             return new object[]
