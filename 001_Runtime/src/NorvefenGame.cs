@@ -140,11 +140,13 @@ public class NorvefenGame
             Dispatch(delegate { if (onMessageIn != null) { onMessageIn(data, delay, this); } });
         }
         else if (type == 2 && sub == 32) {
-            _ChannelNode_ node = omis.regChannelList.Find(a);
-            if (node != null) {
-                NorvefenScene scene = (NorvefenScene)node.channelObj;
-                Dispatch(delegate { scene.OnMessageInExchange(data, delay, scene); });
-            }
+            Dispatch(delegate {
+                _ChannelNode_ node = omis.regChannelList.Find(a);
+                if (node != null) {
+                    NorvefenScene scene = (NorvefenScene)node.channelObj;
+                    scene.OnMessageInExchange(data, delay, scene);
+                }
+            });
         }
         else if (type == 2 && sub == 33) {
             Dispatch(delegate { if (onPrivateMessageIn != null) { onPrivateMessageIn(data, delay, this); } });
