@@ -120,11 +120,10 @@ public static class Host
             cam.AddComponent<CameraFit>();
         });
 
-        foreach (string tip in new[] { "OprationComplet", "OprationError", "ErrorNickname", "ErrorLogin" })
+        foreach (string tip in new[] { "OprationComplet", "OprationError", "ErrorNickname", "ErrorLogin", "ErrorRegistor" })
         {
             Tip(tip, OprationTip.TipType.None);
         }
-        Tip("ErrorRegistor", OprationTip.TipType.Register);
         Tip("MatchFailed", OprationTip.TipType.MatchFailed);
         Prefab<Tip_GoldCoinAward>("Tips/GoldCoinAward");
         Prefab<QuitGame>("Tips/QuitGame");

@@ -58,7 +58,7 @@ public class OprationTip : MonoBehaviour
 		
 		scale.PlayReverse();
 		yield return new WaitForSeconds(scale.duration);
-		if(target != null && type != TipType.MatchFailed)
+		if(target != null && type == TipType.None)
 			target.SendMessage("UnlockOpration", SendMessageOptions.DontRequireReceiver);
 		
 		Destroy(gameObject);
