@@ -6,9 +6,14 @@ using UnityEngine;
 public class iabWrapper : MonoBehaviour
 {
     // The plug-in's object lives across scenes, as the real plug-in keeps it (the game finds it after "MainMenu" loads).
+    // The iab_* prefs are the plug-in's: with none written, there is no pending purchase (iab_id -1).
     void Awake()
     {
         DontDestroyOnLoad(gameObject);
+        if (!PlayerPrefs.HasKey("iab_id"))
+        {
+            PlayerPrefs.SetInt("iab_id", -1);
+        }
     }
 
     // Answers { paid, sku, purchaseToken } at once: unpaid, with no purchase token.
