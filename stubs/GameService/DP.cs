@@ -47,10 +47,10 @@ namespace GameService
         static readonly byte[] Key = Enumerable.Range(1, 24).Select(i => (byte)i).ToArray();
 
         // Settings (seconds for the waits): players a battle starts with at once; the wait for them (alone at its end:
-        // dp_matchfail, two or more: the battle starts); dp_start to dp_play; dp_play to dp_gameover; daily gift in gold.
+        // dp_matchfail, two or more: the battle starts); dp_start to dp_play; dp_play to dp_gameover; daily and event gifts in gold.
         public int MatchSize;
         public double MatchWait, ReadyCountdown, BattleLength;
-        public int DailyGift;
+        public int DailyGift, EventGift;
 
         public readonly string ConnectCode;
         public readonly int Poid;
@@ -102,6 +102,7 @@ namespace GameService
             ReadyCountdown = Setting(e, "readyCountdown", 4);
             BattleLength = Setting(e, "battle", 120);
             DailyGift = (int)Setting(e, "dailyGift", 1000);
+            EventGift = (int)Setting(e, "eventGift", 0);
         }
 
         static double Setting(XmlElement e, string name, double fallback)
@@ -248,7 +249,7 @@ namespace GameService
             }
         }
 
-        // reg: the player's item (made on the first one), the daily gift once a day (added to the item's gold).
+        // reg: the player's item (made on the first one), the daily gift once a day and the event gift once (added to the item's gold).
         void Register(int poid, int item)
         {
             if (item == 0)
@@ -260,15 +261,22 @@ namespace GameService
                 }
             }
             string today = DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            int gift = 0;
-            if (DailyGift > 0 && state.GetItemAttribute(poid, item, "giftDay") != today)
+            int gift = Gift(poid, item, DailyGift, "giftDay", today);
+            int eventGift = Gift(poid, item, EventGift, "eventGift", "given");
+            state.Log("DP reg poid " + poid + " item " + item + " gift " + gift + " event gift " + eventGift);
+            Private(poid, "dp_reg:" + item + "/" + gift + "/" + eventGift);
+        }
+
+        // A gift of gold, given when the item's mark attribute isn't yet the mark; the gold given.
+        int Gift(int poid, int item, int gold, string mark, string value)
+        {
+            if (gold <= 0 || state.GetItemAttribute(poid, item, mark) == value)
             {
-                gift = DailyGift;
-                Set(poid, item, "gold", Get(poid, item, "gold") + gift);
-                state.SetItemAttribute(poid, item, "giftDay", today);
+                return 0;
             }
-            state.Log("DP reg poid " + poid + " item " + item + " gift " + gift);
-            Private(poid, "dp_reg:" + item + "/" + gift + "/0");
+            Set(poid, item, "gold", Get(poid, item, "gold") + gold);
+            state.SetItemAttribute(poid, item, mark, value);
+            return gold;
         }
 
         // upgrade: with the gold for the next level, pay and level up; always answer with the item's gold and level.
