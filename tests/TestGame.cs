@@ -59,7 +59,6 @@ static class TestGame
         EngineLoop.PrefsPath = prefs;
         PlayerPrefs.SetString("xbot_userid", userid);
         PlayerPrefs.SetString("xbot_userpw", passwd);
-        PlayerPrefs.Save();
     }
 
     // A first start on a new account, straight through the nickname, robot and gift tips to the main menu.

@@ -39,7 +39,6 @@ public class NorvefenGame
     internal SynchronizationContext launcher;
     internal Queue<STAEvent> interThreadQueue = new Queue<STAEvent>();
 
-    byte[] certificate;
     _uwpGameEventDispatcher_ dispatcher;
     bool HasLaunched;
     bool Closed;
@@ -55,7 +54,6 @@ public class NorvefenGame
         gamePasswd = passwd;
         gameGGUID = gguid;
         gameSGUID = sguid;
-        this.certificate = certificate;
     }
 
     internal NorvefenGame()

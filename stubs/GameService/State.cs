@@ -165,15 +165,6 @@ namespace GameService
             return a;
         }
 
-        // DP seam: whether a player has a live omis session.
-        public bool IsOnline(int poid)
-        {
-            lock (Sync)
-            {
-                return Sessions.ContainsKey(poid);
-            }
-        }
-
         // Login frame from a socket: 0 ok (the reply is written here, before anything else can reach the socket),
         // 103 wrong password, 199 unknown user, 102 the user already has a live session.
         public int Login(Session s, string gguid, string userid, string passwd)
@@ -426,16 +417,6 @@ namespace GameService
                 scene.Locked = locked;
                 Scenes[scene.Sid] = scene;
                 return scene.Sid;
-            }
-        }
-
-        // DP seam (d): the poids of a scene's members (empty if the scene is gone).
-        public List<int> SceneMembers(int sid)
-        {
-            lock (Sync)
-            {
-                Scene scene;
-                return Scenes.TryGetValue(sid, out scene) ? scene.Members.ToList() : new List<int>();
             }
         }
 

@@ -8,14 +8,6 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public sealed class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error)
-            : base(error)
-        {
-        }
-    }
-
     public static class PlayerPrefs
     {
         private const string DefaultPath = "PlayerPrefs.prefs";
@@ -79,14 +71,6 @@ namespace UnityEngine
             }
         }
 
-        public static void Save()
-        {
-            lock (gate)
-            {
-                Write();
-            }
-        }
-
         internal static void Reset()
         {
             FilePath = DefaultPath;
@@ -132,18 +116,11 @@ namespace UnityEngine
 
         private static void Write()
         {
-            try
-            {
-                string dir = Path.GetDirectoryName(Path.GetFullPath(filePath));
-                Directory.CreateDirectory(dir);
-                string temp = filePath + ".tmp";
-                File.WriteAllText(temp, JsonSerializer.Serialize(Entries(), new JsonSerializerOptions { WriteIndented = true }));
-                File.Move(temp, filePath, true);
-            }
-            catch (Exception e)
-            {
-                throw new PlayerPrefsException("Could not store preference value: " + e.Message);
-            }
+            string dir = Path.GetDirectoryName(Path.GetFullPath(filePath));
+            Directory.CreateDirectory(dir);
+            string temp = filePath + ".tmp";
+            File.WriteAllText(temp, JsonSerializer.Serialize(Entries(), new JsonSerializerOptions { WriteIndented = true }));
+            File.Move(temp, filePath, true);
         }
     }
 }
