@@ -139,12 +139,23 @@ internal class _NorvefenCodec_
 
     internal static string ToMd5(string s)
     {
-        return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(s))).ToLower();
+        return ToHex(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(s)));
     }
 
     internal static string PseudoMd5()
     {
-        return Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLower();
+        byte[] b = new byte[16];
+        new Random().NextBytes(b);
+        return ToHex(b);
+    }
+
+    static string ToHex(byte[] b)
+    {
+        StringBuilder re = new StringBuilder();
+        for (int i = 0; i < b.Length; i++) {
+            re.Append(b[i].ToString("x2"));
+        }
+        return re.ToString();
     }
 }
 
