@@ -215,6 +215,7 @@ public class MenuScreenTests : IDisposable
             TestGame.FirstStart(prefs, "Ranky");
             Open("Ranking", "Ranking(Clone)");
             Ranking board = Host.Find("Ranking(Clone)").GetComponent<Ranking>();
+            TestGame.Until(() => board.child[0].t_name.text != "");
             Assert.Equal(new[] { "Ranker0", "10000", "Ranker99", "9901" },
                 new[] { board.child[0].t_name.text, board.child[0].t_medal.text, board.child[99].t_name.text, board.child[99].t_medal.text });
             Assert.Matches(@"^\d+Day \d+Hr \d+Min$", board.nextUpdateTime.text);
@@ -232,6 +233,7 @@ public class MenuScreenTests : IDisposable
             PlayerPrefs.SetString("xbot_ranktime", DateTime.Now.AddHours(-2).ToString("yyyy-MM-dd HH:mm:ss"));
             Open("Ranking", "Ranking(Clone)");
             board = Host.Find("Ranking(Clone)").GetComponent<Ranking>();
+            TestGame.Until(() => board.child[0].t_name.text != "");
             Assert.Equal(new[] { "Ranker50", "20000", "50", "Ranker0", "1", "down" },
                 new[] { board.child[0].t_name.text, board.child[0].t_medal.text, board.child[0].t_change.text,
                     board.child[1].t_name.text, board.child[1].t_change.text, board.child[1].Arrow.spriteName });

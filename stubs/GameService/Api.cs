@@ -441,10 +441,11 @@ namespace GameService
         object ItemInstances(Account a, NameValueCollection q)
         {
             string iguid = q["iguid"];
-            List<Item> items = a.Items.Where(i => string.IsNullOrEmpty(iguid) || iguid.Split(',').Contains(i.Iguid)).ToList();
-            if (!string.IsNullOrEmpty(iguid))
+            string[] wanted = string.IsNullOrEmpty(iguid) ? null : iguid.Split(',');
+            List<Item> items = a.Items.Where(i => wanted == null || wanted.Contains(i.Iguid)).ToList();
+            if (wanted != null)
             {
-                foreach (ItemClass c in iguid.Split(',').Select(Class).ToList())
+                foreach (ItemClass c in wanted.Select(Class).ToList())
                 {
                     if (!items.Any(i => i.Iguid == c.Iguid) && q["autonew"] == "true")
                     {
