@@ -159,6 +159,16 @@ public class ItemScoreShopTests
         List<Hashtable> mine = Ok<List<Hashtable>>(Data(cb => NorvefenScore.GetPlayerScore(low, 3, 0, 1, today, "", cb, null)));
         Assert.Equal(new[] { "80", "120" }, mine.Select(r => (string)r["score"]));
         Assert.All(mine, r => Assert.Equal(3, r["tag"]));
+
+        // A game whose login failed: each call answers -1 once and goes no further.
+        string[] account = TestService.NewAccount();
+        int failedCode;
+        NorvefenGame failed = TestService.Login(account[0], account[1] + "x", out failedCode);
+        BlockingCollection<int> calls = new BlockingCollection<int>();
+        NorvefenScore.CommitLeaderBoard(failed, LguidMedal, 0, "99", (code, t) => calls.Add(code), null);
+        NorvefenItem.GetItemInstance(failed, IguidPr, (code, data, t) => calls.Add(code), null);
+        Assert.Equal(new[] { -1, -1 }, new[] { TestService.Take(calls), TestService.Take(calls) });
+        Assert.False(calls.TryTake(out _, 4000));
         low.Dispose();
         high.Dispose();
     }

@@ -7,6 +7,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, token );
+            return;
         }
 
         _Score_.CommitLeaderBoard(game, lguid, tag, score, cb, token );
@@ -17,6 +18,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, token );
+            return;
         }
 
         _Score_.CommitLeaderBoard(game, poid, lguid, tag, score, cb, token );
@@ -26,6 +28,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, token );
+            return;
         }
 
         _Score_.CommitLeaderBoard(game, userid, lguid, tag, score, cb, token );
@@ -37,6 +40,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, token );
+            return;
         }
 
         _Score_.CommitLeaderBoard(game, lguid, tag, score, note, cb, token );
@@ -47,6 +51,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, token );
+            return;
         }
 
         _Score_.CommitLeaderBoard(game, poid, lguid, tag, score, note, cb, token );
@@ -56,6 +61,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, token );
+            return;
         }
 
         _Score_.CommitLeaderBoard(game, userid, lguid, tag, score, note, cb, token );
@@ -69,6 +75,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, token );
+            return;
         }
 
         _Score_.RecordPlayerScore(game, tag, score, cb, token );
@@ -79,6 +86,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, token );
+            return;
         }
 
         _Score_.RecordPlayerScore(game, poid, tag, score, cb, token );
@@ -88,6 +96,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, token );
+            return;
         }
 
         _Score_.RecordPlayerScore(game, userid, tag, score, cb, token );
@@ -101,6 +110,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetPlayerScore(game, tag, orderby, order, startDate, endDate, 0/*ignore num*/,  cb, token );
@@ -111,6 +121,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetPlayerScore(game, tag, orderby, order, startDate, endDate, num, cb, token );
@@ -121,6 +132,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetPlayerScore(game, poid, tag, orderby, order, startDate, endDate, 0/*ignore num*/,  cb, token );
@@ -130,6 +142,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetPlayerScore(game, userid, tag, orderby, order, startDate, endDate, 0/*ignore num*/,  cb, token );
@@ -141,6 +154,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetPlayerScore(game, poid, tag, orderby, order, startDate, endDate, num, cb, token );
@@ -150,6 +164,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetPlayerScore(game, userid, tag, orderby, order, startDate, endDate, num, cb, token );
@@ -163,6 +178,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetLeaderBoard(game, lguid, type, 0/*ignore orderby*/, ex, 0/*ignore num*/, cb, token );
@@ -173,6 +189,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetLeaderBoard(game, lguid, type, 0/*ignore orderby*/, ex, num, cb, token );
@@ -183,6 +200,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetLeaderBoard(game, poid, lguid, type, 0/*ignore orderby*/, ex, 0/*ignore num*/, cb, token );
@@ -192,6 +210,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetLeaderBoard(game, userid, lguid, type, 0/*ignore orderby*/, ex, 0/*ignore num*/, cb, token );
@@ -203,6 +222,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetLeaderBoard(game, poid, lguid, type, 0/*ignore orderby*/, ex, num, cb, token );
@@ -212,6 +232,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetLeaderBoard(game, userid, lguid, type, 0/*ignore orderby*/, ex, num, cb, token );
@@ -223,6 +244,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         if(orderby != 0 && orderby != 1 && orderby != 2)
@@ -239,6 +261,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         if(orderby != 0 && orderby != 1 && orderby != 2)
@@ -255,6 +278,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         if(orderby != 0 && orderby != 1 && orderby != 2)
@@ -270,6 +294,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         if(orderby != 0 && orderby != 1 && orderby != 2)
@@ -287,6 +312,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         if(orderby != 0 && orderby != 1 && orderby != 2)
@@ -302,6 +328,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         if(orderby != 0 && orderby != 1 && orderby != 2)
@@ -321,6 +348,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetPlayerRank(game, lguid, type, cb, token );
@@ -331,6 +359,7 @@ public class NorvefenScore
         if( game.completionCode != 0)
         {
             cb( -1, null, token );
+            return;
         }
 
         _Score_.GetPlayerRank(game, userid, lguid, type, cb, token );

@@ -84,15 +84,26 @@ internal class _NorvefenUWP_ : MonoBehaviour
                 {
                     if (qe.url != null && !boolApplicationIsStopping)
                     {
-                        if (qe.postData == null)
+                        try
                         {
-                            www = new WWW(qe.url);
+                            if (qe.postData == null)
+                            {
+                                www = new WWW(qe.url);
+                            }
+                            else
+                            {
+                                www = new WWW(qe.url, qe.postData, _UWWW_._PostHeader);
+                            }
+                            StartCoroutine(WaitForCompletion(www, qe));
                         }
-                        else
+                        catch (Exception e)
                         {
-                            www = new WWW(qe.url, qe.postData, _UWWW_._PostHeader);
+                            qe.error = e.Message;
+                            lock (qe.waitEvt)
+                            {
+                                Monitor.Pulse(qe.waitEvt);
+                            }
                         }
-                        StartCoroutine(WaitForCompletion(www, qe));
                     }
                 }
                 queue.Clear();

@@ -27,9 +27,9 @@ internal class _uwpHandle_
         qe.url = url;
         qe.waitEvt = new waitEvent();
         qe.postData = postData;
-        norvefenuwp.SetQueue(qe);
         lock (qe.waitEvt)
         {
+            norvefenuwp.SetQueue(qe);
             Monitor.Wait(qe.waitEvt);
         }
         if (qe.error == null)
@@ -60,9 +60,9 @@ internal class _uwpHandle_
         qe.url = url;
         qe.waitEvt = new waitEvent();
         qe.postData = postData;
-        norvefenuwp.SetQueue(qe);
         lock (qe.waitEvt)
         {
+            norvefenuwp.SetQueue(qe);
             Monitor.Wait(qe.waitEvt);
         }
         if (qe.error != null)

@@ -78,6 +78,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while (reader.Read()) {
                 if (reader.Name == "connect")
                 {
@@ -130,6 +131,7 @@ class _webapi_
             
             // Xmlファイルを解析
             int resSid = 0;
+            using (reader)
             while(reader.Read())
             {
                 // 受け付けた情報
@@ -185,6 +187,7 @@ class _webapi_
             
             // Xmlファイルを解析
             int resSid = 0;
+            using (reader)
             while(reader.Read())
             {
                 // 受け付けた情報
@@ -232,6 +235,7 @@ class _webapi_
             
             // Xmlファイルを解析
             int resSid = 0;
+            using (reader)
             while(reader.Read())
             {
                 // 受け付けた情報
@@ -290,6 +294,7 @@ class _webapi_
             }
             
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // レスポンスメッセージ
@@ -335,6 +340,7 @@ class _webapi_
             }
             
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // プレイヤーパラメータ反映通知
@@ -385,6 +391,7 @@ class _webapi_
             
             // Xmlファイルを解析
             List<Hashtable> players = new List<Hashtable>();
+            using (reader)
             while(reader.Read())
             {
                 // プレイヤーリスト
@@ -436,6 +443,7 @@ class _webapi_
             
             // Xmlファイルを解析
             List<Hashtable> list = new List<Hashtable>();
+            using (reader)
             while(reader.Read())
             {
                 if( !reader.IsStartElement() ) continue;
@@ -497,6 +505,7 @@ class _webapi_
             }
             
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // シーンプロパティ反映通知
@@ -545,6 +554,7 @@ class _webapi_
             }
             
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // 作成者パラメータ
@@ -611,7 +621,7 @@ class _webapi_
                 reqStream.Close();
                 HttpWebResponse  http_res = (HttpWebResponse)http.GetResponse();
                 Stream resStream = http_res.GetResponseStream();
-                reader = XmlReader.Create(resStream);
+                reader = XmlReader.Create(resStream, new XmlReaderSettings() { CloseInput = true });
             } else {
                 byte[] result = _UWWW_.instance.uwpHandle.wwwRequestBytes( url, postDataBytes );
                 Stream stream = new MemoryStream(result);
@@ -623,6 +633,7 @@ class _webapi_
             Hashtable item = null;
             List<Hashtable> att;
             string now = null;
+            using (reader)
             while(reader.Read())
             {
                 // サーバ時刻
@@ -715,7 +726,7 @@ class _webapi_
                 reqStream.Close();
                 HttpWebResponse  http_res = (HttpWebResponse)http.GetResponse();
                 Stream resStream = http_res.GetResponseStream();
-                reader = XmlReader.Create(resStream);
+                reader = XmlReader.Create(resStream, new XmlReaderSettings() { CloseInput = true });
             } else {
                 byte[] result = _UWWW_.instance.uwpHandle.wwwRequestBytes( url, postDataBytes );
                 Stream stream = new MemoryStream(result);
@@ -727,6 +738,7 @@ class _webapi_
             Hashtable item = null;
             List<Hashtable> att;
             string now = null;
+            using (reader)
             while(reader.Read())
             {
                 // サーバ時刻
@@ -812,6 +824,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 if((reader.Name == "item") && (reader.NodeType == XmlNodeType.Element))
@@ -875,13 +888,14 @@ class _webapi_
                 reqStream.Close();
                 HttpWebResponse  http_res = (HttpWebResponse)http.GetResponse();
                 Stream resStream = http_res.GetResponseStream();
-                reader = XmlReader.Create(resStream);
+                reader = XmlReader.Create(resStream, new XmlReaderSettings() { CloseInput = true });
             } else {
                 byte[] result = _UWWW_.instance.uwpHandle.wwwRequestBytes( url, postDataBytes);
                 Stream stream = new MemoryStream(result);
                 reader = XmlReader.Create(stream, settings);
             }
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // 属性更新 OK
@@ -947,7 +961,7 @@ class _webapi_
                 reqStream.Close();
                 HttpWebResponse  http_res = (HttpWebResponse)http.GetResponse();
                 Stream resStream = http_res.GetResponseStream();
-                reader = XmlReader.Create(resStream);
+                reader = XmlReader.Create(resStream, new XmlReaderSettings() { CloseInput = true });
             } else {
                 byte[] result = _UWWW_.instance.uwpHandle.wwwRequestBytes( url, postDataBytes);
                 Stream stream = new MemoryStream(result);
@@ -956,6 +970,7 @@ class _webapi_
             
             string now = null;
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // サーバ時刻
@@ -1028,7 +1043,7 @@ class _webapi_
                 reqStream.Close();
                 HttpWebResponse  http_res = (HttpWebResponse)http.GetResponse();
                 Stream resStream = http_res.GetResponseStream();
-                reader = XmlReader.Create(resStream);
+                reader = XmlReader.Create(resStream, new XmlReaderSettings() { CloseInput = true });
             } else {
                 byte[] result = _UWWW_.instance.uwpHandle.wwwRequestBytes( url, postDataBytes);
                 Stream stream = new MemoryStream(result);
@@ -1038,6 +1053,7 @@ class _webapi_
             string now = null;
             List<Hashtable> rets = new List<Hashtable>();
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // サーバ時刻
@@ -1101,6 +1117,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 if((reader.Name == "item") && (reader.NodeType == XmlNodeType.Element))
@@ -1159,7 +1176,7 @@ class _webapi_
                 reqStream.Close();
                 HttpWebResponse  http_res = (HttpWebResponse)http.GetResponse();
                 Stream resStream = http_res.GetResponseStream();
-                reader = XmlReader.Create(resStream);
+                reader = XmlReader.Create(resStream, new XmlReaderSettings() { CloseInput = true });
             } else {
                 byte[] result = _UWWW_.instance.uwpHandle.wwwRequestBytes( url, postDataBytes);
                 Stream stream = new MemoryStream(result);
@@ -1167,6 +1184,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // 属性更新 OK
@@ -1221,6 +1239,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 if((reader.Name == "item") && (reader.NodeType == XmlNodeType.Element))
@@ -1272,6 +1291,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 if((reader.Name == "item") && (reader.NodeType == XmlNodeType.Element))
@@ -1323,6 +1343,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 if((reader.Name == "item") && (reader.NodeType == XmlNodeType.Element))
@@ -1384,6 +1405,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // スコア送信コマンド
@@ -1441,6 +1463,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // スコア送信コマンド
@@ -1500,6 +1523,7 @@ class _webapi_
 
             // Xmlファイルを解析
             List<Hashtable> score = new List<Hashtable>();
+            using (reader)
             while(reader.Read())
             {
                 // スコア情報
@@ -1565,6 +1589,7 @@ class _webapi_
             List<Hashtable> score = new List<Hashtable>();
             Hashtable item;
             string now = null;
+            using (reader)
             while(reader.Read())
             {
                 // サーバ時刻
@@ -1625,6 +1650,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // 順位
@@ -1681,6 +1707,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // インアプリ決済画面URL
@@ -1728,6 +1755,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 if((reader.Name == "a"))
@@ -1767,9 +1795,10 @@ class _webapi_
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.XmlResolver = resolver;
             settings.IgnoreWhitespace = true;
-            XmlReader reader = XmlReader.Create(resStream);
+            XmlReader reader = XmlReader.Create(resStream, new XmlReaderSettings() { CloseInput = true });
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 if((reader.Name == "response") && (reader.NodeType == XmlNodeType.Element))
@@ -1818,9 +1847,10 @@ class _webapi_
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.XmlResolver = resolver;
             settings.IgnoreWhitespace = true;
-            XmlReader reader = XmlReader.Create(resStream);
+            XmlReader reader = XmlReader.Create(resStream, new XmlReaderSettings() { CloseInput = true });
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 if((reader.Name == "response") && (reader.NodeType == XmlNodeType.Element))
@@ -1843,7 +1873,9 @@ class _webapi_
     
     internal static int blisteracde( string gguid, string gamecode, string userid, string passwd, string email )
     {
-        string uriString = URLNEWUSER + "?gguid=" + Uri.EscapeDataString(gguid) + "&gamecode=" + Uri.EscapeDataString(gamecode) + "&userid=" + Uri.EscapeDataString(userid) + "&password=" + Uri.EscapeDataString(passwd) + "&email=" + Uri.EscapeDataString(email);
+        string url = URLNEWUSER;
+        string text = "gguid=" + Uri.EscapeDataString(gguid) + "&gamecode=" + Uri.EscapeDataString(gamecode) + "&userid=" + Uri.EscapeDataString(userid) + "&password=" + Uri.EscapeDataString(passwd) + "&email=" + Uri.EscapeDataString(email);
+        byte[] postDataBytes = Encoding.UTF8.GetBytes(text);
         try
         {
             ServicePointManager.ServerCertificateValidationCallback = AcceptAllCertifications;
@@ -1854,14 +1886,24 @@ class _webapi_
             settings.IgnoreWhitespace = true;
             XmlReader reader;
             if (_UWWW_.instance.uwpHandle==null) {
-                reader = XmlReader.Create(uriString, settings);
+                HttpWebRequest  http = (HttpWebRequest)WebRequest.Create(url);
+                http.Method = "POST";
+                http.ContentType = "application/x-www-form-urlencoded";
+                http.ContentLength = postDataBytes.Length;
+                Stream reqStream = http.GetRequestStream();
+                reqStream.Write(postDataBytes, 0, postDataBytes.Length);
+                reqStream.Close();
+                HttpWebResponse  http_res = (HttpWebResponse)http.GetResponse();
+                Stream resStream = http_res.GetResponseStream();
+                reader = XmlReader.Create(resStream, new XmlReaderSettings() { CloseInput = true });
             } else {
-                byte[] result = _UWWW_.instance.uwpHandle.wwwRequestBytes( uriString );
+                byte[] result = _UWWW_.instance.uwpHandle.wwwRequestBytes( url, postDataBytes );
                 Stream stream = new MemoryStream(result);
                 reader = XmlReader.Create(stream, settings);
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // プレイヤーパラメータ反映通知
@@ -1908,6 +1950,7 @@ class _webapi_
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // プレイヤーパラメータ反映通知
@@ -1937,7 +1980,9 @@ class _webapi_
     
     internal static int UpgradeUser( string gguid, string userid, string passwd, string email , string srv, string ssn, string ak)
     {
-        string uriString = URLUPGRADEUSER + "?gguid=" + Uri.EscapeDataString(gguid) + "&userid=" + Uri.EscapeDataString(userid) + "&password=" + Uri.EscapeDataString(passwd) + "&email=" + Uri.EscapeDataString(email) + "&srv=" + srv + "&ssn=" + ssn + "&ak=" + ak+ "&av=" + _NorvefenCodec_.PseudoMd5();
+        string url = URLUPGRADEUSER;
+        string text = "gguid=" + Uri.EscapeDataString(gguid) + "&userid=" + Uri.EscapeDataString(userid) + "&password=" + Uri.EscapeDataString(passwd) + "&email=" + Uri.EscapeDataString(email) + "&srv=" + srv + "&ssn=" + ssn + "&ak=" + ak+ "&av=" + _NorvefenCodec_.PseudoMd5();
+        byte[] postDataBytes = Encoding.UTF8.GetBytes(text);
         try
         {
             ServicePointManager.ServerCertificateValidationCallback = AcceptAllCertifications;
@@ -1948,14 +1993,24 @@ class _webapi_
             settings.IgnoreWhitespace = true;
             XmlReader reader;
             if (_UWWW_.instance.uwpHandle==null) {
-                reader = XmlReader.Create(uriString, settings);
+                HttpWebRequest  http = (HttpWebRequest)WebRequest.Create(url);
+                http.Method = "POST";
+                http.ContentType = "application/x-www-form-urlencoded";
+                http.ContentLength = postDataBytes.Length;
+                Stream reqStream = http.GetRequestStream();
+                reqStream.Write(postDataBytes, 0, postDataBytes.Length);
+                reqStream.Close();
+                HttpWebResponse  http_res = (HttpWebResponse)http.GetResponse();
+                Stream resStream = http_res.GetResponseStream();
+                reader = XmlReader.Create(resStream, new XmlReaderSettings() { CloseInput = true });
             } else {
-                byte[] result = _UWWW_.instance.uwpHandle.wwwRequestBytes( uriString );
+                byte[] result = _UWWW_.instance.uwpHandle.wwwRequestBytes( url, postDataBytes );
                 Stream stream = new MemoryStream(result);
                 reader = XmlReader.Create(stream, settings);
             }
 
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // プレイヤーパラメータ反映通知
@@ -2003,6 +2058,7 @@ class _webapi_
             }
             
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // プレイヤーパラメータ反映通知
@@ -2052,6 +2108,7 @@ class _webapi_
             }
             
             // Xmlファイルを解析
+            using (reader)
             while(reader.Read())
             {
                 // プレイヤーパラメータ反映通知
