@@ -307,6 +307,15 @@ public class BattleTests : IDisposable
         other.Until("respawn:0");
         other.Shows("GameManager/kill \"Bravo\"\nGameManager/dead \"Alpha\"\n", "GameManager/info \"1st    KILL-01    DEAD-00\"");
         Assert.DoesNotContain("Exception", other.Log());
+
+        // A third player in the battle; kills that leave the list high, low, middle still rank each one by kills, then deaths.
+        Agcc.GameMsgIn(DP.Encrypt("dp_info:2/Charlie/3/0/0/1"), 0, null);
+        Game.players.gameList.Add(Game.players.player[2]);
+        foreach (string kill in new[] { "0/1", "0/1", "2/1" })
+        {
+            Agcc.GameMsgIn(DP.Encrypt("dp_kill:" + kill), 0, null);
+        }
+        Assert.Equal("1st/2nd/3rd", alpha.lb_rank.text + "/" + Game.players.player[2].lb_rank.text + "/" + bravo.lb_rank.text);
     }
 
     [Fact]

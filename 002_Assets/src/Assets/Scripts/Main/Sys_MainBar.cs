@@ -39,6 +39,7 @@ public class Sys_MainBar : MonoBehaviour
 		{
 			nickname.text = string.Empty;
 		}	
+		else nickname.text = info.nickName;
 
 		if(info.gold == 0) gold.text = "0";
 		else gold.text = info.gold.ToString("#,#");

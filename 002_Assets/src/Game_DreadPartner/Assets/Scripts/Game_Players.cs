@@ -235,25 +235,25 @@ public class Game_Players : MonoBehaviour {
 				if(gameList[i].leave) {
 					continue;
 				}
-				if(rankList.Count == 0) {
-					rankList.Add(gameList[i]);
-				} else if(gameList[i].kill > rankList[0].kill) {
-					rankList.Insert(0, gameList[i]);
-				} else if(gameList[i].kill == rankList[0].kill) {
-					if(gameList[i].dead < rankList[0].dead) {
-						rankList.Insert(0, gameList[i]);
-					} else if(gameList[i].dead == rankList[0].dead) {
-						if(gameList[i].energy >= rankList[0].energy) {
-							rankList.Insert(0, gameList[i]);
-						} else {
-							rankList.Add(gameList[i]);
-						}
-					} else {
+				// Insert before the first player it ranks above, else at the end
+				for(int j=0; j<=rankList.Count; j++){
+					if(j == rankList.Count) {
 						rankList.Add(gameList[i]);
+						break;
+					} else if(gameList[i].kill > rankList[j].kill) {
+						rankList.Insert(j, gameList[i]);
+						break;
+					} else if(gameList[i].kill == rankList[j].kill) {
+						if(gameList[i].dead < rankList[j].dead) {
+							rankList.Insert(j, gameList[i]);
+							break;
+						} else if(gameList[i].dead == rankList[j].dead) {
+							if(gameList[i].energy >= rankList[j].energy) {
+								rankList.Insert(j, gameList[i]);
+								break;
+							}
+						}
 					}
-				} else {
-					rankList.Add(gameList[i]);
-					continue;
 				}
 			}
 			// Leave players go to the very end
