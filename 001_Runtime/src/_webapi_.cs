@@ -1871,7 +1871,7 @@ class _webapi_
         }
     }
     
-    internal static int blisteracde( string gguid, string gamecode, string userid, string passwd, string email )
+    internal static int NewUser( string gguid, string gamecode, string userid, string passwd, string email )
     {
         string url = URLNEWUSER;
         string text = "gguid=" + Uri.EscapeDataString(gguid) + "&gamecode=" + Uri.EscapeDataString(gamecode) + "&userid=" + Uri.EscapeDataString(userid) + "&password=" + Uri.EscapeDataString(passwd) + "&email=" + Uri.EscapeDataString(email);
@@ -1929,7 +1929,7 @@ class _webapi_
         }
     }
     
-    internal static int blisteracde2( string gguid, string gamecode, ref string userid, ref string passwd )
+    internal static int GetNewUser( string gguid, string gamecode, ref string userid, ref string passwd )
     {
         string uriString = URLGETNEWUSER + "?gguid=" + Uri.EscapeDataString(gguid) + "&gamecode=" + Uri.EscapeDataString(gamecode);
         try

@@ -209,7 +209,7 @@ public class NorvefenSystem
 		// core operation
 		DateTime sd = DateTime.Now;
 		long time1 = sd.Ticks;
-		int r = _webapi_.blisteracde(gguid, joincode, userid, passwd, email);
+		int r = _webapi_.NewUser(gguid, joincode, userid, passwd, email);
 
 		// desktop -> html5 seamless.
 		if (r == -1)
@@ -218,7 +218,7 @@ public class NorvefenSystem
 			{
 				_UWWW_.instance.uwpHandle = new _uwpHandle_();
 				game.IsWebGame = true;
-				r = _webapi_.blisteracde(gguid, joincode, userid, passwd, email);
+				r = _webapi_.NewUser(gguid, joincode, userid, passwd, email);
 			}
 		}
 
@@ -287,7 +287,7 @@ public class NorvefenSystem
 		// core operation
 		DateTime sd = DateTime.Now;
 		long time1 = sd.Ticks;
-		int r = _webapi_.blisteracde2(gguid, joincode, ref userid, ref passwd);
+		int r = _webapi_.GetNewUser(gguid, joincode, ref userid, ref passwd);
 
 		// desktop -> html5 seamless.
 		if (r == -1)
@@ -296,7 +296,7 @@ public class NorvefenSystem
 			{
 				_UWWW_.instance.uwpHandle = new _uwpHandle_();
 				game.IsWebGame = true;
-				r = _webapi_.blisteracde2(gguid, joincode, ref userid, ref passwd);
+				r = _webapi_.GetNewUser(gguid, joincode, ref userid, ref passwd);
 			}
 		}
 
