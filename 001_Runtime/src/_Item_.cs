@@ -896,7 +896,7 @@ internal class _Item_ {
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
         NorvefenGame game = (NorvefenGame)param.data[0];
-        string gguid = (string)param.data[1];
+        string iguid = (string)param.data[1];
         string poid = (string)param.data[2];
         string userid = (string)param.data[3];
         int retryCount = 0;
@@ -909,7 +909,7 @@ internal class _Item_ {
         // WEBAPIを呼び出す
         ret = _webapi_.NewItemInstance(
             game.gameGGUID,
-            gguid,
+            iguid,
             game.omisSrv, game.omisSsn,
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             poid,
@@ -960,7 +960,7 @@ internal class _Item_ {
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
         NorvefenGame game = (NorvefenGame)param.data[0];
-        string ggguid = (string)param.data[1];
+        string iguid = (string)param.data[1];
         string key = (string)param.data[2];
         string val = (string)param.data[3];
         string poid = (string)param.data[4];
@@ -975,7 +975,7 @@ internal class _Item_ {
 
         ret = _webapi_.SetItemInstanceAttribute(
             game.gameGGUID,
-            ggguid,attrid,key,val,
+            iguid,attrid,key,val,
             game.omisSrv,game.omisSsn,
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             game.omisAk3,game.omisAk4oct,
@@ -1021,7 +1021,7 @@ internal class _Item_ {
     {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
         NorvefenGame game = (NorvefenGame)param.data[0];
-        string ggguid = (string)param.data[1];
+        string iguid = (string)param.data[1];
         string poid = (string)param.data[3];
         string userid = (string)param.data[5];
         string key = (string)param.data[2];
@@ -1039,7 +1039,7 @@ internal class _Item_ {
         {
             attr = _webapi_.GetItemInstanceAttribute(
                 game.gameGGUID,
-                ggguid, attrid, key,
+                iguid, attrid, key,
                 game.omisSrv, game.omisSsn,
                 game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
                 poid,
@@ -1051,7 +1051,7 @@ internal class _Item_ {
         {
             attr_list = _webapi_.GetItemInstanceAttributes(
                 game.gameGGUID,
-                ggguid, attrid, key,
+                iguid, attrid, key,
                 game.omisSrv, game.omisSsn,
                 game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
                 poid,

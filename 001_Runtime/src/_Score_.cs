@@ -126,16 +126,16 @@ internal class _Score_
     {
         _InternalCallEventArgs_ t = (_InternalCallEventArgs_) s;
         NorvefenGame game = (NorvefenGame) t.data[0];
-        string p1 = (string) t.data[1];
-        string p2 = (string) t.data[2];
-        string p3 = (string) t.data[3];
-        string p4 = (string) t.data[4];
-        string p5 = (string) t.data[5];
+        string lguid = (string) t.data[1];
+        string score = (string) t.data[2];
+        string poid = (string) t.data[3];
+        string note = (string) t.data[4];
+        string userid = (string) t.data[5];
         int tag = t.code;
         
         int r = 0;
         long aveTime = DateTime.Now.Ticks;
-        int code = _webapi_.CommitLeaderBoard(game.gameGGUID, p1, tag, p2, p4, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, game.omisAk3, game.omisAk4oct, p3, p5, ref r);
+        int code = _webapi_.CommitLeaderBoard(game.gameGGUID, lguid, tag, score, note, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, game.omisAk3, game.omisAk4oct, poid, userid, ref r);
         
         if (code != 0) {
             CommitLeaderBoardCompletion(game, 0, t);
@@ -224,14 +224,14 @@ internal class _Score_
     {
         _InternalCallEventArgs_ t = (_InternalCallEventArgs_) s;
         NorvefenGame game = (NorvefenGame) t.data[0];
-        string p1 = (string) t.data[1];
-        string p2 = (string) t.data[2];
-        string p3 = (string) t.data[3];
+        string score = (string) t.data[1];
+        string poid = (string) t.data[2];
+        string userid = (string) t.data[3];
         int tag = t.code;
         
         int r = 0;
         long aveTime = DateTime.Now.Ticks;
-        int code = _webapi_.RecordPlayerScore(game.gameGGUID, tag, p1, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, game.omisAk3, game.omisAk4oct, p2, p3, ref r);
+        int code = _webapi_.RecordPlayerScore(game.gameGGUID, tag, score, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, game.omisAk3, game.omisAk4oct, poid, userid, ref r);
         
         if (code != 0) {
             RecordPlayerScoreCompletion(game, 0, t);
@@ -444,17 +444,17 @@ internal class _Score_
     {
         _InternalCallEventArgs_ t = (_InternalCallEventArgs_) s;
         NorvefenGame game = (NorvefenGame) t.data[0];
-        string p1 = (string) t.data[1];
+        string lguid = (string) t.data[1];
         int orderby = (int) t.data[2];
         int ex = (int) t.data[3];
-        string p2 = (string) t.data[4];
+        string poid = (string) t.data[4];
         int num = (int) t.data[5];
-        string p3 = (string) t.data[6];
+        string userid = (string) t.data[6];
         int tag = t.code;
         
         int r = 0;
         long aveTime = DateTime.Now.Ticks;
-        List<Hashtable> result = _webapi_.GetLeaderBoard(game.gameGGUID, p1, tag, orderby, ex, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, p2, p3, num, ref r);
+        List<Hashtable> result = _webapi_.GetLeaderBoard(game.gameGGUID, lguid, tag, orderby, ex, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, poid, userid, num, ref r);
         
         t.data[0] = result;
         
@@ -532,13 +532,13 @@ internal class _Score_
     {
         _InternalCallEventArgs_ t = (_InternalCallEventArgs_) s;
         NorvefenGame game = (NorvefenGame) t.data[0];
-        string p1 = (string) t.data[1];
+        string lguid = (string) t.data[1];
         int tag = (int) t.data[2];
-        string p2 = (string) t.data[3];
+        string userid = (string) t.data[3];
         
         int r = 0;
         long aveTime = DateTime.Now.Ticks;
-        int record = _webapi_.GetPlayerRank(game.gameGGUID, tag, p1, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, p2, ref r);
+        int record = _webapi_.GetPlayerRank(game.gameGGUID, tag, lguid, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, userid, ref r);
         t.data[0] = record;
         
         if (r == 0) {

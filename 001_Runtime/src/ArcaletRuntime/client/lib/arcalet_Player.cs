@@ -54,8 +54,8 @@ internal class _Player_ {
 		OnCallCompletion callback = (OnCallCompletion)t0.callback;
 		
 		if (t0.code == _Code_.CODE_SUCCESS) {
-			NorvefenGame t1 = (NorvefenGame)t0.data[1];
-			t1.nickname = (string)t0.data[0];
+			NorvefenGame game = (NorvefenGame)t0.data[1];
+			game.nickname = (string)t0.data[0];
 		}
 		
 		if (callback != null)
@@ -66,17 +66,17 @@ internal class _Player_ {
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		string param = (string)p.data[0];
 		NorvefenGame game = (NorvefenGame)p.data[1];
-		DateTime t0 = DateTime.Now;
-		long t2 = t0.Ticks;
+		DateTime beginTime = DateTime.Now;
+		long nBeginTime = beginTime.Ticks;
 		int ret = _webapi_.SetPlayerStatus(game.gameGGUID, game.gameSGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, param, ref code);
 		if (ret != 0) {
 			SetPlayerStatusCompletion(game, _Code_.CODE_SUCCESS, p);
 			return;
 		}
-		int t1 = (int)TimeSpan.FromTicks(DateTime.Now.Ticks - t2).TotalMilliseconds;
-		if (t1 < _Const_.INT_WAIT_EVENT_TIMEOUT) {
+		int endTime = (int)TimeSpan.FromTicks(DateTime.Now.Ticks - nBeginTime).TotalMilliseconds;
+		if (endTime < _Const_.INT_WAIT_EVENT_TIMEOUT) {
 			
-			Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - t1);
+			Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - endTime);
 		}
 		SetPlayerStatusCompletion(game, code, p);
 	}
@@ -96,17 +96,17 @@ internal class _Player_ {
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		string param = (string)p.data[0];
 		NorvefenGame game = (NorvefenGame)p.data[1];
-		DateTime t0 = DateTime.Now;
-		long t2 = t0.Ticks;
+		DateTime beginTime = DateTime.Now;
+		long nBeginTime = beginTime.Ticks;
 		System.Collections.Generic.List<System.Collections.Hashtable> ret = _webapi_.FindPlayers(game.gameGGUID, game.gameSGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, param, ref code);
 		p.data[0] = ret;
 		if (ret != null) {
 			FindPlayersCompletion(game, _Code_.CODE_SUCCESS, p);
 			return;
 		}
-		int t1 = (int)TimeSpan.FromTicks(System.DateTime.Now.Ticks - t2).TotalMilliseconds;
-		if (t1 < _Const_.INT_WAIT_EVENT_TIMEOUT) {
-			Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - t1);
+		int endTime = (int)TimeSpan.FromTicks(System.DateTime.Now.Ticks - nBeginTime).TotalMilliseconds;
+		if (endTime < _Const_.INT_WAIT_EVENT_TIMEOUT) {
+			Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - endTime);
 		}
 		FindPlayersCompletion(game, code, p);
 	}
@@ -125,17 +125,17 @@ internal class _Player_ {
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		string nickname = (string)p.data[0];
 		NorvefenGame game = (NorvefenGame)p.data[1];
-		DateTime t0 = DateTime.Now;
-		long t2 = t0.Ticks;
+		DateTime beginTime = DateTime.Now;
+		long nBeginTime = beginTime.Ticks;
 		int ret = _webapi_.SetPlayerNickname(game.gameGGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, nickname, ref code);
 		if (ret != 0) {
 			SetPlayerNicknameCompletion(game, _Code_.CODE_SUCCESS, p);
 			return;
 		}
-		int t1 = (int)TimeSpan.FromTicks(DateTime.Now.Ticks - t2).TotalMilliseconds;
-		if (t1 < _Const_.INT_WAIT_EVENT_TIMEOUT) {
+		int endTime = (int)TimeSpan.FromTicks(DateTime.Now.Ticks - nBeginTime).TotalMilliseconds;
+		if (endTime < _Const_.INT_WAIT_EVENT_TIMEOUT) {
 			
-			Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - t1);
+			Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - endTime);
 		}
 		SetPlayerNicknameCompletion(game, code, p);
 	}
