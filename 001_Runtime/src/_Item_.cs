@@ -715,7 +715,7 @@ internal class _Item_ {
         if (cb != null)
         {
             // ユーザー指定のコールバック関数呼出し
-            cb((int)param.code, param.data[0], param.token);
+            cb(param.code, param.data[0], param.token);
         }
     }
     public static void SetItemClassAttribute(NorvefenGame game, string iguid, string attrKey, string attrValue,OnCallCompletion cb, object token)
@@ -742,7 +742,7 @@ internal class _Item_ {
         if (cb != null)
         {
             // ユーザー指定のコールバック関数呼出し
-            cb((int)param.code, param.token);
+            cb(param.code, param.token);
         }
     }
     // ゲートウェイアイテムのインスタンスを取得するバックグラウンド処理
@@ -775,13 +775,13 @@ internal class _Item_ {
         if (item_list != null)
         {
             // 成功
-            GetItemInstanceCompletion( game, (int)0, param );
+            GetItemInstanceCompletion( game, 0, param );
         }
         else
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
             {
                 System.Threading.Thread.Sleep(2200 - remain_time);
             }
@@ -843,7 +843,7 @@ internal class _Item_ {
         // WEBAPIを呼び出す
         item_list = _webapi_.GetItemClass(
             game.gameGGUID,
-            (int)option,
+            option,
             iguid,
             game.omisSrv, game.omisSsn,
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
@@ -857,13 +857,13 @@ internal class _Item_ {
         if (item_list != null)
         {
             // 成功
-            GetItemClassCompletion(game, (int)0, param);
+            GetItemClassCompletion(game, 0, param);
         }
         else
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
             {
                 System.Threading.Thread.Sleep(2200 - remain_time);
             }
@@ -923,7 +923,7 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
             {
                 System.Threading.Thread.Sleep(2200 - remain_time);
             }
@@ -933,7 +933,7 @@ internal class _Item_ {
         else
         {
             // 成功
-            NewItemInstanceCompletion(game, (int)0, param);
+            NewItemInstanceCompletion(game, 0, param);
         }
     }
     static void NewItemInstanceCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
@@ -965,7 +965,7 @@ internal class _Item_ {
         string val = (string)param.data[3];
         string poid = (string)param.data[4];
         string userid = (string)param.data[5];
-        int attrid = (int)param.code;
+        int attrid = param.code;
         int retryCount = 0;
         long start_time;
         int ret;
@@ -985,7 +985,7 @@ internal class _Item_ {
         if (ret == 0)
         {
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
              {
                  System.Threading.Thread.Sleep(2200 - remain_time);
             }
@@ -1026,7 +1026,7 @@ internal class _Item_ {
         string userid = (string)param.data[5];
         string key = (string)param.data[2];
         int type = (int)param.data[4];
-        int attrid = (int)param.code;
+        int attrid = param.code;
         int retryCount = 0;
         long start_time;
         System.Collections.Hashtable attr;
@@ -1063,13 +1063,13 @@ internal class _Item_ {
         if (param.data[0] != null)
         {
             // 成功
-            GetItemInstanceAttributeCompletion( game, (int)0, param );
+            GetItemInstanceAttributeCompletion( game, 0, param );
         }
         else
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
             {
                 System.Threading.Thread.Sleep(2200 - remain_time);
             }
@@ -1127,7 +1127,7 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
             {
                 System.Threading.Thread.Sleep(2200 - remain_time);
             }
@@ -1137,7 +1137,7 @@ internal class _Item_ {
         else
         {
             // 成功
-            DeleteItemInstanceCompletion(game, (int)0, param);
+            DeleteItemInstanceCompletion(game, 0, param);
         }
     }
     internal static void DeleteItemInstanceCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
@@ -1165,7 +1165,7 @@ internal class _Item_ {
         _InternalCallEventArgs_ param = (_InternalCallEventArgs_)s;
         NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
-        int type = (int)param.code;
+        int type = param.code;
         int retryCount = 0;
         long start_time;
         string url;
@@ -1175,7 +1175,7 @@ internal class _Item_ {
 
         url = _webapi_.GetMallURL(
             game.gameGGUID,
-            (int)type,
+            type,
             iguid,
             game.omisSrv, game.omisSsn,
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
@@ -1214,7 +1214,7 @@ internal class _Item_ {
         {
             // Url取得失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
             {
                 System.Threading.Thread.Sleep(2200 - remain_time);
             }
@@ -1272,7 +1272,7 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
             {
                 System.Threading.Thread.Sleep(2200 - remain_time);
             }
@@ -1332,7 +1332,7 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
             {
                 System.Threading.Thread.Sleep(2200 - remain_time);
             }
@@ -1392,7 +1392,7 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
             {
                 System.Threading.Thread.Sleep(2200 - remain_time);
             }
@@ -1452,7 +1452,7 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < (int)2000)
+            if (remain_time < 2000)
             {
                 System.Threading.Thread.Sleep(2200 - remain_time);
             }

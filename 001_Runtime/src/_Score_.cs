@@ -24,7 +24,7 @@ internal class _Score_
         arg0.data[5] = null;
         arg0.code = tag;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), arg0);
     }
 
     internal static void CommitLeaderBoard(NorvefenGame game, int poid, string lguid, int tag, string score, OnCallCompletion cb, object token)
@@ -41,7 +41,7 @@ internal class _Score_
         arg0.data[5] = null;
         arg0.code = tag;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), arg0);
     }
 
     internal static void CommitLeaderBoard(NorvefenGame game, string userid, string lguid, int tag, string score, OnCallCompletion cb, object token)
@@ -58,7 +58,7 @@ internal class _Score_
         arg0.data[5] = userid;
         arg0.code = tag;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), arg0);
     }
 
     internal static void CommitLeaderBoard(NorvefenGame game, string lguid, int tag, string score, string note, OnCallCompletion cb, object token)
@@ -75,7 +75,7 @@ internal class _Score_
         arg0.data[5] = null;
         arg0.code = tag;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), arg0);
     }
 
     internal static void CommitLeaderBoard(NorvefenGame game, int poid, string lguid, int tag, string score, string note, OnCallCompletion cb, object token)
@@ -92,7 +92,7 @@ internal class _Score_
         arg0.data[5] = null;
         arg0.code = tag;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), arg0);
     }
 
     internal static void CommitLeaderBoard(NorvefenGame game, string userid, string lguid, int tag, string score, string note, OnCallCompletion cb, object token)
@@ -109,7 +109,7 @@ internal class _Score_
         arg0.data[5] = userid;
         arg0.code = tag;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CommitLeaderBoardBackground), arg0);
     }
 
     internal static void OnCommitLeaderBoardCompletionHandler(object s, EventArgs e)
@@ -177,7 +177,7 @@ internal class _Score_
         arg0.data[3] = null;
         arg0.code = tag;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(RecordPlayerScoreBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(RecordPlayerScoreBackground), arg0);
     }
 
     internal static void RecordPlayerScore(NorvefenGame game, int poid, int tag, string score, OnCallCompletion cb, object token)
@@ -192,7 +192,7 @@ internal class _Score_
         arg0.data[3] = null;
         arg0.code = tag;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(RecordPlayerScoreBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(RecordPlayerScoreBackground), arg0);
     }
 
     internal static void RecordPlayerScore(NorvefenGame game, string userid, int tag, string score, OnCallCompletion cb, object token)
@@ -207,7 +207,7 @@ internal class _Score_
         arg0.data[3] = userid;
         arg0.code = tag;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(RecordPlayerScoreBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(RecordPlayerScoreBackground), arg0);
     }
 
     internal static void OnRecordPlayerScoreCompletionHandler(object s, EventArgs e)
@@ -277,7 +277,7 @@ internal class _Score_
         arg0.data[7] = num;
         arg0.data[8] = null;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetPlayerScoreBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetPlayerScoreBackground), arg0);
     }
 
     internal static void GetPlayerScore(NorvefenGame game, int poid, int tag, int orderby, int order, string startDate, string endDate, int num, OnCallCompletionWithData cb, object token)
@@ -296,7 +296,7 @@ internal class _Score_
         arg0.data[7] = num;
         arg0.data[8] = null;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetPlayerScoreBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetPlayerScoreBackground), arg0);
     }
 
     internal static void GetPlayerScore(NorvefenGame game, string userid, int tag, int orderby, int order, string startDate, string endDate, int num, OnCallCompletionWithData cb, object token)
@@ -315,7 +315,7 @@ internal class _Score_
         arg0.data[7] = num;
         arg0.data[8] = userid;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetPlayerScoreBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetPlayerScoreBackground), arg0);
     }
 
     internal static void OnGetPlayerScoreCompletionHandler(object s, EventArgs e)
@@ -391,7 +391,7 @@ internal class _Score_
         arg0.data[6] = null;
         arg0.code = type;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetLeaderBoardBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetLeaderBoardBackground), arg0);
     }
 
     internal static void GetLeaderBoard(NorvefenGame game, int poid, string lguid, int type, int orderby, int ex, int num, OnCallCompletionWithData cb, object token)
@@ -409,7 +409,7 @@ internal class _Score_
         arg0.data[6] = null;
         arg0.code = type;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetLeaderBoardBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetLeaderBoardBackground), arg0);
     }
 
     internal static void GetLeaderBoard(NorvefenGame game, string userid, string lguid, int type, int orderby, int ex, int num, OnCallCompletionWithData cb, object token)
@@ -427,7 +427,7 @@ internal class _Score_
         arg0.data[6] = userid;
         arg0.code = type;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetLeaderBoardBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetLeaderBoardBackground), arg0);
     }
 
     internal static void OnGetLeaderBoardCompletionHandler(object s, EventArgs e)
@@ -499,7 +499,7 @@ internal class _Score_
         arg0.data[2] = type;
         arg0.data[3] = null;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetPlayerRankBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetPlayerRankBackground), arg0);
     }
 
     internal static void GetPlayerRank(NorvefenGame game, string userid, string lguid, int type, OnCallCompletionWithData cb, object token)
@@ -515,7 +515,7 @@ internal class _Score_
         arg0.data[2] = type;
         arg0.data[3] = userid;
         
-        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetPlayerRankBackground), (Object) arg0);
+        DatabaseThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(GetPlayerRankBackground), arg0);
     }
 
     internal static void OnGetPlayerRankCompletionHandler(object s, EventArgs e)

@@ -244,7 +244,7 @@ public class NorvefenSystem
 		if (!game.UsePseudoSTA)
 		{
 			// normal thread.
-			game.launcher.Post((SendOrPostCallback)delegate(object o)
+			game.launcher.Post(delegate(object o)
 			{
 				OnNewUserCompletionHandler(p, null);
 			}, null);
@@ -329,7 +329,7 @@ public class NorvefenSystem
 		if (!game.UsePseudoSTA)
 		{
 			// normal thread.
-			game.launcher.Post((SendOrPostCallback)delegate(object o)
+			game.launcher.Post(delegate(object o)
 			{
 				OnNewUserCompletionHandler2(p, null);
 			}, null);
@@ -388,7 +388,7 @@ public class NorvefenSystem
 		if (!game.UsePseudoSTA)
 		{
 			// normal thread.
-			game.launcher.Post((SendOrPostCallback)delegate(object o)
+			game.launcher.Post(delegate(object o)
 			{
 				OnUpgradeUserCompletionHandler(p, null);
 			}, null);
