@@ -507,8 +507,8 @@ public class NorvefenScene
         // Wait before reporting failure.
         if (res != 0) {
              int now = (int)((new TimeSpan(DateTime.Now.Ticks - retryStartTicks)).TotalMilliseconds);
-            if (now < 2000) {
-                Thread.Sleep (2200 - now);
+            if (now < _Const_.INT_WAIT_EVENT_TIMEOUT) {
+                Thread.Sleep (_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - now);
             }
         }
             

@@ -781,9 +781,9 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(2200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
 
             GetItemInstanceCompletion( game, retryCount, param );
@@ -863,9 +863,9 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(2200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
 
             GetItemClassCompletion(game, retryCount, param);
@@ -923,9 +923,9 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(2200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
 
             NewItemInstanceCompletion(game, retryCount, param);
@@ -985,9 +985,9 @@ internal class _Item_ {
         if (ret == 0)
         {
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
              {
-                 System.Threading.Thread.Sleep(2200 - remain_time);
+                 System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
             SetItemInstanceAttributeCompletion(game, retryCount, param );
         }
@@ -1069,9 +1069,9 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(2200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
 
             GetItemInstanceAttributeCompletion( game, retryCount, param );
@@ -1127,9 +1127,9 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(2200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
 
             DeleteItemInstanceCompletion(game, retryCount, param);
@@ -1214,9 +1214,9 @@ internal class _Item_ {
         {
             // Url取得失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(2200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
 
             GetMallURLCompletion( game, retryCount, param );
@@ -1272,9 +1272,9 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(2200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
 
             ResetMallItemStatusCompletion(game, retryCount, param);
@@ -1332,9 +1332,9 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(2200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
 
             ChangeMallItemStatusCompletion(game, retryCount, param);
@@ -1392,9 +1392,9 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(2200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
 
             GetItemInstanceNumberCompletion(game, retryCount, param);
@@ -1452,9 +1452,9 @@ internal class _Item_ {
         {
             // 失敗 最低2.2秒は待つ
             remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < 2000)
+            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(2200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
             }
 
             SetItemClassAttributeCompletion(game, retryCount, param);

@@ -142,7 +142,7 @@ internal class _Score_
         }
         else {
             int x = (int) TimeSpan.FromTicks(DateTime.Now.Ticks - aveTime).TotalMilliseconds;
-            if (x < 2000) System.Threading.Thread.Sleep(2200 - x);
+            if (x < _Const_.INT_WAIT_EVENT_TIMEOUT) System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - x);
             
             CommitLeaderBoardCompletion(game, r, t);
         }
@@ -238,7 +238,7 @@ internal class _Score_
         }
         else {
             int x = (int) TimeSpan.FromTicks(DateTime.Now.Ticks - aveTime).TotalMilliseconds;
-            if (x < 2000) System.Threading.Thread.Sleep(2200 - x);
+            if (x < _Const_.INT_WAIT_EVENT_TIMEOUT) System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - x);
             
             RecordPlayerScoreCompletion(game, r, t);
         }
@@ -353,7 +353,7 @@ internal class _Score_
         }
         else {
             int x = (int) TimeSpan.FromTicks(DateTime.Now.Ticks - aveTime).TotalMilliseconds;
-            if (x < 2000) System.Threading.Thread.Sleep(2200 - x);
+            if (x < _Const_.INT_WAIT_EVENT_TIMEOUT) System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - x);
             
             GetPlayerScoreCompletion(game, r, t);
         }
@@ -463,7 +463,7 @@ internal class _Score_
         }
         else {
             int x = (int) TimeSpan.FromTicks(DateTime.Now.Ticks - aveTime).TotalMilliseconds;
-            if (x < 2000) System.Threading.Thread.Sleep(2200 - x);
+            if (x < _Const_.INT_WAIT_EVENT_TIMEOUT) System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - x);
             
             GetLeaderBoardCompletion(game, r, t);
         }
@@ -546,7 +546,7 @@ internal class _Score_
         }
         else {
             int x = (int) TimeSpan.FromTicks(DateTime.Now.Ticks - aveTime).TotalMilliseconds;
-            if (x < 2000) System.Threading.Thread.Sleep(2200 - x);
+            if (x < _Const_.INT_WAIT_EVENT_TIMEOUT) System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - x);
             
             GetPlayerRankCompletion(game, r, t);
         }

@@ -281,7 +281,7 @@ internal class _NorvefenThreadPool
             bool bTest;
             
             int r = WaitHandle.WaitAny (autoEvents, timeout);
-            if (r == 0x102) {
+            if (r == WaitHandle.WaitTimeout) {
                 bTest = false;
             }
             else {

@@ -224,8 +224,8 @@ public class NorvefenSystem
 
 		// to guard spam like transaction start.
 		int timeSpentMs = (int)(new TimeSpan(DateTime.Now.Ticks - time1)).TotalMilliseconds;
-		if (timeSpentMs < 2000)
-			Thread.Sleep(2200 - timeSpentMs);
+		if (timeSpentMs < _Const_.INT_WAIT_EVENT_TIMEOUT)
+			Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - timeSpentMs);
 
 		// invoke callback.
 		if (r == 0)
@@ -302,8 +302,8 @@ public class NorvefenSystem
 
 		// to guard spam like transaction start.
 		int timeSpentMs = (int)(new TimeSpan(DateTime.Now.Ticks - time1)).TotalMilliseconds;
-		if (timeSpentMs < 2000)
-			Thread.Sleep(2200 - timeSpentMs);
+		if (timeSpentMs < _Const_.INT_WAIT_EVENT_TIMEOUT)
+			Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - timeSpentMs);
 
 		// invoke callback.
 		if (r == 0)
@@ -365,8 +365,8 @@ public class NorvefenSystem
 
 		// to guard spam like transaction start.
 		int timeSpentMs = (int)(new TimeSpan(DateTime.Now.Ticks - time1)).TotalMilliseconds;
-		if (timeSpentMs < 2000)
-			Thread.Sleep(2200 - timeSpentMs);
+		if (timeSpentMs < _Const_.INT_WAIT_EVENT_TIMEOUT)
+			Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - timeSpentMs);
 
 		// invoke callback.
 		if (r == 0)
