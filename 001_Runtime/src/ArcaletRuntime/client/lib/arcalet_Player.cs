@@ -66,8 +66,7 @@ internal class _Player_ {
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		string param = (string)p.data[0];
 		NorvefenGame game = (NorvefenGame)p.data[1];
-		DateTime beginTime = DateTime.Now;
-		long nBeginTime = beginTime.Ticks;
+		long nBeginTime = DateTime.Now.Ticks;
 		int ret = _webapi_.SetPlayerStatus(game.gameGGUID, game.gameSGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, param, ref code);
 		if (ret != 0) {
 			SetPlayerStatusCompletion(game, _Code_.CODE_SUCCESS, p);
@@ -96,8 +95,7 @@ internal class _Player_ {
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		string param = (string)p.data[0];
 		NorvefenGame game = (NorvefenGame)p.data[1];
-		DateTime beginTime = DateTime.Now;
-		long nBeginTime = beginTime.Ticks;
+		long nBeginTime = DateTime.Now.Ticks;
 		System.Collections.Generic.List<System.Collections.Hashtable> ret = _webapi_.FindPlayers(game.gameGGUID, game.gameSGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, param, ref code);
 		p.data[0] = ret;
 		if (ret != null) {
@@ -125,8 +123,7 @@ internal class _Player_ {
 		_InternalCallEventArgs_ p = (_InternalCallEventArgs_)s;
 		string nickname = (string)p.data[0];
 		NorvefenGame game = (NorvefenGame)p.data[1];
-		DateTime beginTime = DateTime.Now;
-		long nBeginTime = beginTime.Ticks;
+		long nBeginTime = DateTime.Now.Ticks;
 		int ret = _webapi_.SetPlayerNickname(game.gameGGUID, game.omisSrv, game.omisSsn, game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f, nickname, ref code);
 		if (ret != 0) {
 			SetPlayerNicknameCompletion(game, _Code_.CODE_SUCCESS, p);

@@ -72,8 +72,7 @@ internal class _Scene_ {
 		string sguid = (string)p.data[0];
 		NorvefenGame game = (NorvefenGame)p.data[1];
 		//wait event effect
-		DateTime beginTime = DateTime.Now;
-		long nBeginTime = beginTime.Ticks;
+		long nBeginTime = DateTime.Now.Ticks;
 
 		
 		System.Collections.Generic.List<System.Collections.Hashtable> retV = _webapi_.GetSceneInstance(game.gameGGUID, 

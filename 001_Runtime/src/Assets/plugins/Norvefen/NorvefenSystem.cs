@@ -207,8 +207,7 @@ public class NorvefenSystem
 		string joincode = re.ToString();
 
 		// core operation
-		DateTime sd = DateTime.Now;
-		long time1 = sd.Ticks;
+		long time1 = DateTime.Now.Ticks;
 		int r = _webapi_.NewUser(gguid, joincode, userid, passwd, email);
 
 		// desktop -> html5 seamless.
@@ -285,8 +284,7 @@ public class NorvefenSystem
 		string joincode = re.ToString();
 
 		// core operation
-		DateTime sd = DateTime.Now;
-		long time1 = sd.Ticks;
+		long time1 = DateTime.Now.Ticks;
 		int r = _webapi_.GetNewUser(gguid, joincode, ref userid, ref passwd);
 
 		// desktop -> html5 seamless.
@@ -356,8 +354,7 @@ public class NorvefenSystem
 		string email  = (string)args.data[3];
 
 		// to guard spam like transaction start.
-		DateTime sd = DateTime.Now;
-		long time1 = sd.Ticks;
+		long time1 = DateTime.Now.Ticks;
 
 		int r = _webapi_.UpgradeUser(game.gameGGUID,
 			userid, passwd, email,
