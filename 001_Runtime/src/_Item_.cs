@@ -754,10 +754,10 @@ internal class _Item_ {
         string poid = (string)param.data[2];
         bool autonew = (bool)param.data[3];
         string userid = (string)param.data[4];
-        int retryCount = 0;
+        int retErr = 0;
         long start_time;
         System.Collections.Generic.List<System.Collections.Hashtable> item_list;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -767,7 +767,7 @@ internal class _Item_ {
             game.omisSrv, game.omisSsn,
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             iguid, poid, autonew, userid,
-            ref retryCount);
+            ref retErr);
 
         // 結果をパラメータにセットする
         param.data[0] = item_list;
@@ -780,13 +780,13 @@ internal class _Item_ {
         else
         {
             // 失敗 最低2.2秒は待つ
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
 
-            GetItemInstanceCompletion( game, retryCount, param );
+            GetItemInstanceCompletion( game, retErr, param );
         }
     }
     static void GetItemInstanceCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
@@ -812,7 +812,7 @@ internal class _Item_ {
     // アイテムクラスのインスタンスを取得するバックグラウンド処理
     internal static void GetItemClassBackground(object s)
     {
-        int retryCount = 0;
+        int retErr = 0;
         string iguid;
         string poid;
         string userid;   
@@ -836,7 +836,7 @@ internal class _Item_ {
 
         long start_time;
         System.Collections.Generic.List<System.Collections.Hashtable> item_list;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -849,7 +849,7 @@ internal class _Item_ {
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             poid,
             userid,
-            ref retryCount);
+            ref retErr);
 
         // 結果をパラメータにセットする
         param.data[0] = item_list;
@@ -862,13 +862,13 @@ internal class _Item_ {
         else
         {
             // 失敗 最低2.2秒は待つ
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
 
-            GetItemClassCompletion(game, retryCount, param);
+            GetItemClassCompletion(game, retErr, param);
         }
     }
     static void GetItemClassCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
@@ -899,10 +899,10 @@ internal class _Item_ {
         string iguid = (string)param.data[1];
         string poid = (string)param.data[2];
         string userid = (string)param.data[3];
-        int retryCount = 0;
+        int retErr = 0;
         int ret;
         long start_time;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -914,7 +914,7 @@ internal class _Item_ {
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             poid,
             userid,
-            ref retryCount);
+            ref retErr);
 
         // 結果をパラメータにセットする
         param.data[0] = ret;
@@ -922,13 +922,13 @@ internal class _Item_ {
         if (ret == 0)
         {
             // 失敗 最低2.2秒は待つ
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
 
-            NewItemInstanceCompletion(game, retryCount, param);
+            NewItemInstanceCompletion(game, retErr, param);
         }
         else
         {
@@ -966,10 +966,10 @@ internal class _Item_ {
         string poid = (string)param.data[4];
         string userid = (string)param.data[5];
         int attrid = param.code;
-        int retryCount = 0;
+        int retErr = 0;
         long start_time;
         int ret;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -980,16 +980,16 @@ internal class _Item_ {
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             game.omisAk3,game.omisAk4oct,
             poid,userid,
-            ref retryCount);
+            ref retErr);
         
         if (ret == 0)
         {
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
              {
-                 System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                 System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
-            SetItemInstanceAttributeCompletion(game, retryCount, param );
+            SetItemInstanceAttributeCompletion(game, retErr, param );
         }
         else
         {
@@ -1027,11 +1027,11 @@ internal class _Item_ {
         string key = (string)param.data[2];
         int type = (int)param.data[4];
         int attrid = param.code;
-        int retryCount = 0;
+        int retErr = 0;
         long start_time;
         System.Collections.Hashtable attr;
         System.Collections.Generic.List<System.Collections.Hashtable> attr_list;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -1044,7 +1044,7 @@ internal class _Item_ {
                 game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
                 poid,
                 userid,
-                ref retryCount);
+                ref retErr);
             param.data[0] = attr;
         }
         else
@@ -1056,7 +1056,7 @@ internal class _Item_ {
                 game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
                 poid,
                 userid,
-                ref retryCount);
+                ref retErr);
             param.data[0] = attr_list;
         }
 
@@ -1068,13 +1068,13 @@ internal class _Item_ {
         else
         {
             // 失敗 最低2.2秒は待つ
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
 
-            GetItemInstanceAttributeCompletion( game, retryCount, param );
+            GetItemInstanceAttributeCompletion( game, retErr, param );
         }
     }
     static void GetItemInstanceAttributeCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
@@ -1106,10 +1106,10 @@ internal class _Item_ {
         string poid = (string)param.data[2];
         string userid = (string)param.data[3];
         int attrid = param.code;
-        int retryCount = 0;
+        int retErr = 0;
         long start_time;
         int ret;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -1121,18 +1121,18 @@ internal class _Item_ {
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             poid,
             userid,
-            ref retryCount);
+            ref retErr);
 
         if (ret == 0)
         {
             // 失敗 最低2.2秒は待つ
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
 
-            DeleteItemInstanceCompletion(game, retryCount, param);
+            DeleteItemInstanceCompletion(game, retErr, param);
         }
         else
         {
@@ -1166,10 +1166,10 @@ internal class _Item_ {
         NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
         int type = param.code;
-        int retryCount = 0;
+        int retErr = 0;
         long start_time;
         string url;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -1179,7 +1179,7 @@ internal class _Item_ {
             iguid,
             game.omisSrv, game.omisSsn,
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
-            ref retryCount);
+            ref retErr);
 
         param.data[0] = "";
 
@@ -1213,13 +1213,13 @@ internal class _Item_ {
         else
         {
             // Url取得失敗 最低2.2秒は待つ
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
 
-            GetMallURLCompletion( game, retryCount, param );
+            GetMallURLCompletion( game, retErr, param );
         }
     }
     static void GetMallURLCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
@@ -1248,10 +1248,10 @@ internal class _Item_ {
         NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
         string userid = (string)param.data[2];
-        int retryCount = 0;
+        int retErr = 0;
         long start_time;
         int ret;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -1261,7 +1261,7 @@ internal class _Item_ {
             game.omisSrv, game.omisSsn,
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             userid,
-            ref retryCount);
+            ref retErr);
 
         if (ret != 0)
         {
@@ -1271,13 +1271,13 @@ internal class _Item_ {
         else
         {
             // 失敗 最低2.2秒は待つ
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
 
-            ResetMallItemStatusCompletion(game, retryCount, param);
+            ResetMallItemStatusCompletion(game, retErr, param);
         }
     }
     static void ResetMallItemStatusCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
@@ -1307,10 +1307,10 @@ internal class _Item_ {
         string iguid = (string)param.data[1];
         int newstatus = (int)param.data[2];
         string userid = (string)param.data[3];
-        int retryCount = 0;
+        int retErr = 0;
         long start_time;
         int ret;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -1321,7 +1321,7 @@ internal class _Item_ {
             game.omisSrv, game.omisSsn,
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             userid,
-            ref retryCount);
+            ref retErr);
 
         if (ret != 0)
         {
@@ -1331,13 +1331,13 @@ internal class _Item_ {
         else
         {
             // 失敗 最低2.2秒は待つ
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
 
-            ChangeMallItemStatusCompletion(game, retryCount, param);
+            ChangeMallItemStatusCompletion(game, retErr, param);
         }
     }
     static void ChangeMallItemStatusCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
@@ -1366,10 +1366,10 @@ internal class _Item_ {
         NorvefenGame game = (NorvefenGame)param.data[0];
         string iguid = (string)param.data[1];
         string userid = (string)param.data[2];
-        int retryCount = 0;
+        int retErr = 0;
         long start_time;
         int ret;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -1379,25 +1379,25 @@ internal class _Item_ {
             game.omisSrv, game.omisSsn,
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             userid,
-            ref retryCount);
+            ref retErr);
 
         param.data[0] = ret;
 
-        if (retryCount == 0)
+        if (retErr == 0)
         {
             // 成功
-            GetItemInstanceNumberCompletion(game, retryCount, param);
+            GetItemInstanceNumberCompletion(game, retErr, param);
         }
         else
         {
             // 失敗 最低2.2秒は待つ
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
 
-            GetItemInstanceNumberCompletion(game, retryCount, param);
+            GetItemInstanceNumberCompletion(game, retErr, param);
         }
     }
     static void GetItemInstanceNumberCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
@@ -1427,10 +1427,10 @@ internal class _Item_ {
         string iguid = (string)param.data[1];
         string attrKey = (string)param.data[2];
         string attrValue = (string)param.data[3];
-        int retryCount = 0;
+        int retErr = 0;
         long start_time;
         int ret;
-        int remain_time;
+        int elapsed_time;
 
         start_time = System.DateTime.Now.Ticks;
 
@@ -1441,7 +1441,7 @@ internal class _Item_ {
             game.omisSrv, game.omisSsn,
             game.omisAk1 + game.omisAk2 + game.omisAk3f + game.omisAk4f,
             game.omisAk3, game.omisAk4oct,
-            ref retryCount);
+            ref retErr);
 
         if (ret != 0)
         {
@@ -1451,13 +1451,13 @@ internal class _Item_ {
         else
         {
             // 失敗 最低2.2秒は待つ
-            remain_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
-            if (remain_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
+            elapsed_time = (int)System.TimeSpan.FromTicks(System.DateTime.Now.Ticks - start_time).TotalMilliseconds;
+            if (elapsed_time < _Const_.INT_WAIT_EVENT_TIMEOUT)
             {
-                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - remain_time);
+                System.Threading.Thread.Sleep(_Const_.INT_WAIT_EVENT_TIMEOUT + 200 - elapsed_time);
             }
 
-            SetItemClassAttributeCompletion(game, retryCount, param);
+            SetItemClassAttributeCompletion(game, retErr, param);
         }
     }
     static void SetItemClassAttributeCompletion(NorvefenGame game, int code, _InternalCallEventArgs_ p)
