@@ -553,14 +553,14 @@ public class AGCC : MonoBehaviour
 	
 	void DP_Leave(string[] cmd)
 	{
-		int hull = int.Parse(cmd[0]);
+		int slot = int.Parse(cmd[0]);
 		int poid = int.Parse(cmd[1]);
 		
-		if (game.players.player[hull].isLocal || !game.players.player[hull].onUsed || game.players.player[hull].poid != poid) return;
-		game.players.player[hull].leave = true;
-		if (game.players.player[hull].gameRobot) Destroy(game.players.player[hull].gameRobot);
-		game.ui.UIs[hull].inVisible = false;
-		game.ui.UIs[hull].SetVisible(false);
+		if (game.players.player[slot].isLocal || !game.players.player[slot].onUsed || game.players.player[slot].poid != poid) return;
+		game.players.player[slot].leave = true;
+		if (game.players.player[slot].gameRobot) Destroy(game.players.player[slot].gameRobot);
+		game.ui.UIs[slot].inVisible = false;
+		game.ui.UIs[slot].SetVisible(false);
 	}
 	
 	void DP_Start()

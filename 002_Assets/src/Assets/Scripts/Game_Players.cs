@@ -93,14 +93,14 @@ public class Game_Players : MonoBehaviour {
 		}
 		Vector3 p = new Vector3(float.Parse(cmd[1]), float.Parse(cmd[2]), float.Parse(cmd[3]));
 		Vector3 vec = new Vector3(float.Parse(cmd[4]), float.Parse(cmd[5]), float.Parse(cmd[6]));
-		float ang1 = float.Parse(cmd[7]);
-		float ang2 = float.Parse(cmd[8]);
-		controlRemote.SetMovement(p, vec, ang1, ang2, manager.agcc.ag.GetDelayMilliseconds()*0.5f);
+		float speed = float.Parse(cmd[7]);
+		float delay = float.Parse(cmd[8]);
+		controlRemote.SetMovement(p, vec, speed, delay, manager.agcc.ag.GetDelayMilliseconds()*0.5f);
 	}
 	
 	// 砲彈擊中玩家
 	internal void Hit(string[] cmd) {
-		int shotID = int.Parse(cmd[0]);
+		int damage = int.Parse(cmd[0]);
 		int target = int.Parse(cmd[1]);
 		if(!IsPlayerIndex(target)) {
 			return;
@@ -115,14 +115,14 @@ public class Game_Players : MonoBehaviour {
 			return;
 		}
 		lock(player){
-			player[target].AddDemage(shotID);
+			player[target].AddDemage(damage);
 			SetRank();
 		}
 		if(player[target].isLocal) {
 			SetMainBarEnergy(player[target].energy / 1000f);
 			ShowBloodEffect();
 		}
-		manager.ui.AddDemage(target, shotID, player[target].spr_energy.transform.localScale);
+		manager.ui.AddDemage(target, damage, player[target].spr_energy.transform.localScale);
 	}
 	
 	// 玩家擊殺效果
