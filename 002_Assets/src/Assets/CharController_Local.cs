@@ -225,8 +225,7 @@ public class CharController_Local : MonoBehaviour
 			agcc.GameSend(cmd, agcc.match.sn);
 			agcc.effe.PlaySE(SEType.fire);
 		}
-		ParticleSystem[] array = fire;
-		foreach (ParticleSystem particleSystem in array)
+		foreach (ParticleSystem particleSystem in fire)
 		{
 			particleSystem.Play();
 		}
@@ -278,8 +277,7 @@ public class CharController_Local : MonoBehaviour
 		yield return new WaitForSeconds(1f);
 		lighten.SetActive(false);
 		agcc.effe.PlaySE(SEType.botExplotion);
-		ParticleSystem[] array = explotion;
-		foreach (ParticleSystem particleSystem in array)
+		foreach (ParticleSystem particleSystem in explotion)
 		{
 			particleSystem.Play();
 		}

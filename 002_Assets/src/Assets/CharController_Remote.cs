@@ -106,10 +106,8 @@ public class CharController_Remote : MonoBehaviour
 		}
 		float num = (delay + localDelay) * 0.001f * speed;
 		num += speed;
-		Vector3 vector = new Vector3(direc.x, 0f, direc.z);
-		targetPos = pos + vector.normalized * num;
-		float num2 = Distance_XZ(targetPos, transform.position);
-		moveSpeed = speed * (num2 / speed);
+		targetPos = pos + new Vector3(direc.x, 0f, direc.z).normalized * num;
+		moveSpeed = speed * (Distance_XZ(targetPos, transform.position) / speed);
 		moveDirection = new Vector3(targetPos.x, 0f, targetPos.z) - new Vector3(transform.position.x, 0f, transform.position.z);
 		moveDirection.Normalize();
 		keepMove = true;
@@ -121,8 +119,7 @@ public class CharController_Remote : MonoBehaviour
 
 	private float Distance_XZ(Vector3 pos1, Vector3 pos2)
 	{
-		float result = Vector3.Distance(new Vector3(pos1.x, 0f, pos1.z), new Vector3(pos2.x, 0f, pos2.z));
-		return result;
+		return Vector3.Distance(new Vector3(pos1.x, 0f, pos1.z), new Vector3(pos2.x, 0f, pos2.z));
 	}
 
 	private void SetShot(float angle)
@@ -135,8 +132,7 @@ public class CharController_Remote : MonoBehaviour
 	private IEnumerator ShotAnim()
 	{
 		effe.PlaySE(SEType.fire);
-		ParticleSystem[] array = fire;
-		foreach (ParticleSystem particleSystem in array)
+		foreach (ParticleSystem particleSystem in fire)
 		{
 			particleSystem.Play();
 		}
@@ -174,8 +170,7 @@ public class CharController_Remote : MonoBehaviour
 		yield return new WaitForSeconds(1f);
 		lighten.SetActive(false);
 		effe.PlaySE(SEType.botExplotion);
-		ParticleSystem[] array = explotion;
-		foreach (ParticleSystem p in array)
+		foreach (ParticleSystem p in explotion)
 		{
 			p.Play();
 		}

@@ -24,8 +24,7 @@ public class PlayerUIs : MonoBehaviour
 
 	internal void UIReset()
 	{
-		PlayerUI[] uIs = UIs;
-		foreach (PlayerUI playerUI in uIs)
+		foreach (PlayerUI playerUI in UIs)
 		{
 			playerUI.energy.transform.localScale = Vector3.one;
 		}

@@ -31,11 +31,11 @@ public class RunScore : MonoBehaviour
 
 	internal void SetInfo(string[] cmd)
 	{
-		int @int = int.Parse(cmd[0]);
+		int winnerID = int.Parse(cmd[0]);
 		int num = int.Parse(cmd[1]);
 		writeMedal = System.Convert.ToBoolean(cmd[2]);
 		string[] array = cmd[3].Split('-');
-		StartCoroutine("PlayBGM", @int == players.manager.playerID);
+		StartCoroutine("PlayBGM", winnerID == players.manager.playerID);
 		for (int i = 0; i < 4; i++)
 		{
 			if (!players.player[i].onUsed)
@@ -52,7 +52,7 @@ public class RunScore : MonoBehaviour
 				players.player[i].medal = 0;
 				score[i].medal.text = "0";
 			}
-			score[i].SetInfo(players.player[i], @int == i, num, writeMedal);
+			score[i].SetInfo(players.player[i], winnerID == i, num, writeMedal);
 			if (score[i].isLocal)
 			{
 				localGold = XBOT.prInfo.gold;
@@ -110,8 +110,7 @@ public class RunScore : MonoBehaviour
 			if (_lerp < 1f)
 			{
 				_lerp += Time.deltaTime * 0.5f;
-				Score[] array = score;
-				foreach (Score item in array)
+				foreach (Score item in score)
 				{
 					if (item.onUsed)
 					{

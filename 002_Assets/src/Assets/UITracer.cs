@@ -8,7 +8,7 @@ public class UITracer : MonoBehaviour
 
 	private void Update()
 	{
-		if ((bool)target)
+		if (target)
 		{
 			base.transform.position = target.position + offset;
 		}

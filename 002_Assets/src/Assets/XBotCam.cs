@@ -10,10 +10,10 @@ public class XBotCam : MonoBehaviour
 
 	private void Update()
 	{
-		if ((bool)target)
+		if (target)
 		{
-			float num = angle * Mathf.PI / 180f;
-			transform.position = new Vector3(target.position.x, Mathf.Sin(num) * distance + target.position.y, 0f - (Mathf.Cos(num) * distance - target.position.z));
+			float rad = angle * Mathf.PI / 180f;
+			transform.position = new Vector3(target.position.x, Mathf.Sin(rad) * distance + target.position.y, 0f - (Mathf.Cos(rad) * distance - target.position.z));
 			transform.LookAt(target);
 		}
 	}

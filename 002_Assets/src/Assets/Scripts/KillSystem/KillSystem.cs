@@ -28,7 +28,7 @@ public class KillSystem : MonoBehaviour {
 	private void HideInfo(KillInfo info) {
 		bool isSearched = false;
 		for(int i=0; i<3; i++) {
-			if((object)child[i].info == (object)info) {
+			if(child[i].info == info) {
 				child[i].info = null;
 				isSearched = true;
 				break;

@@ -8,7 +8,7 @@ public class NGUIResolutionFit : MonoBehaviour {
 		float _width= Screen.width;
 		float _height = Screen.height;
 		
-		float _rate1 = (float)_width/(float)_height;
+		float _rate1 = _width/_height;
 		float _rate2 =(float)widthRate/(float)hightRate;
 		
 		if(_rate1<_rate2){
